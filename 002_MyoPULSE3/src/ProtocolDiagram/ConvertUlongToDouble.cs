@@ -1,0 +1,32 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+namespace ProtocolDiagram
+{
+    [ValueConversion(typeof(UInt64), typeof(double))]
+    public class ConvertUlongToDouble : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                if (targetType == typeof(UInt64) && value != null)
+                    return (double) (long) value;
+            }
+            catch (InvalidCastException)
+            {
+                return DependencyProperty.UnsetValue;
+            }
+
+            return value;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return DependencyProperty.UnsetValue;
+        }
+    }
+
+}
