@@ -137,7 +137,7 @@ namespace OBRAZO
                     case PeriodicUpdateEventTypes.Data_Stimulator_Channel_Info:
                         _stimulatorInfo = rc.StimulatorInfo;
                         break;
-                    case PeriodicUpdateEventTypes.Data_Session_Data:
+                    case PeriodicUpdateEventTypes.Data_Stimulator_Session_Data:
                         _stimulatorSession = rc.Session;
                         break;
                     default:
@@ -158,7 +158,7 @@ namespace OBRAZO
             get { return _completeProtocol; }
         }
 
-        public Session.StimulatorSession StimulatorSession
+        public DataModels.Session.StimulatorSession StimulatorSession
         {
             get { return _stimulatorSession; }
         }
@@ -173,7 +173,7 @@ namespace OBRAZO
             get { return _stimulatorInfo; }
         }
 
-        private Session.StimulatorSession _stimulatorSession;
+        private DataModels.Session.StimulatorSession _stimulatorSession;
         private PeriodicUpdateStimulatorInfo _stimulatorInfo;
         private DeviceInfo _deviceInfo;
         private CompleteProtocol _completeProtocol;

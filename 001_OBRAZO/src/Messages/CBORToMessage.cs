@@ -392,7 +392,7 @@ namespace OBRAZO.Messages
                         }
                         break;
                     }                    
-                case PeriodicUpdateEventTypes.Data_Session_Data:
+                case PeriodicUpdateEventTypes.Data_Stimulator_Session_Data:
                     {
                         StimulatorSession session;
                         if(ParseStimulatorSession(obj["content"] as CborObject, out session))
