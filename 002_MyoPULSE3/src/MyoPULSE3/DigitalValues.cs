@@ -1,5 +1,6 @@
 /*
- * Carries a success flag together with an optional list of digital data readings.
+ * Carries a success flag together with an optional list of digital data readings, or of whether
+ * each digital input is enabled.
  */
 using OBRAZO.DataModels;
 using System.Collections.Generic;
@@ -11,5 +12,6 @@ namespace MyoPULSE3
     {
         public bool Ok { get; set; }
         public List<DigitalData>? DigitalData { get; set; }
+        public List<bool>? Enabled { get; set; }
     }
 }

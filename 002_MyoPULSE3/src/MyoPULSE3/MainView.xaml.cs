@@ -8,8 +8,6 @@
  */
 using OBRAZO.ChannelsGridView;
 using MyoPULSE3.Graph;
-using MyoPULSE3.GraphViewModels;
-using MyoPULSE3.Views;
 using MyoPULSE32.Graph;
 using System;
 using System.ComponentModel;
@@ -28,7 +26,6 @@ using OBRAZO;
 using Telerik.Windows.Documents.Fixed.FormatProviders.Pdf;
 using Telerik.Windows.Documents.Fixed.Model;
 using Telerik.Windows.Controls.Docking;
-using Telerik.Windows.Controls.OutlookBar;
 using static MyoPULSE3.Graph.StimulatorView2;
 
 namespace MyoPULSE3

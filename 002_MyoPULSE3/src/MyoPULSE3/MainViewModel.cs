@@ -3,7 +3,6 @@
  * and the rest read from the shared configuration singleton on each access.
  */
 using MyoPULSE3.StimulatorViewModels;
-using MyoPULSE3.Views;
 using MyoPULSE3.ViewModels;
 using Telerik.Windows.Controls;
 using Telerik.Windows.Documents.Fixed.FormatProviders.Pdf;

@@ -298,7 +298,7 @@ namespace MyoPULSE3
             using (var config = new SharedConfigLock())
                 {
                 var channelInfo = config.Instance.GraphModel.GetStimulatorChannelInfo(forceVoltage.ChannelsList[forceVoltage.SelectedChannel].ChannelNumber - 1);
-                var r = (channelInfo.OutputSwitch && channelInfo.Status == StimulatorStatus.Idle);
+                var r = (channelInfo.OutputSwitch && channelInfo.Status == StimulatorStatus.STATUS_NOPULSE);
                 return r;
                 }
 
@@ -335,7 +335,7 @@ namespace MyoPULSE3
                 for (int i = 0; i < config.Instance.NumberOfChannels; i++)
                     {
                     var sci = gm.GetStimulatorChannelInfo(i);
-                    if (sci.OutputSwitch == true && sci.Status == StimulatorStatus.Idle)
+                    if (sci.OutputSwitch == true && sci.Status == StimulatorStatus.STATUS_NOPULSE)
                         {
                         var item = new MyoPULSE32.ViewModels.ForceVoltageRelationShip_Channel { ChannelNumber = i + 1, Text = String.Format("Channel {0}", i + 1) };
                         items.Add(item);
@@ -402,18 +402,18 @@ namespace MyoPULSE3
                 var pusi = config2.PeriodicUpdateStimulatorInfo;
 
                 int channel = 0;
-                StimulatorStatus[] permissiveMask = { StimulatorStatus.Idle, StimulatorStatus.DsiPaused };
+                StimulatorStatus[] permissiveMask = { StimulatorStatus.STATUS_NOPULSE, StimulatorStatus.STATUS_PAUSE };
                 foreach (var it in pusi.Channels)
                     {
                     channel++;
                     if (permissiveMask.Contains(it.Status) && it.OutputSwitch == true)
                         {
-                        StimulatorStatus statusNew = StimulatorStatus.Idle;
+                        StimulatorStatus statusNew = StimulatorStatus.STATUS_NOPULSE;
                         switch (it.PulseType)
                             {
-                            case StimulatorPulseType.single: statusNew = StimulatorStatus.SinglePulse; break;
-                            case StimulatorPulseType.continues: statusNew = StimulatorStatus.ContinuesPulse; break;
-                            case StimulatorPulseType.train: statusNew = StimulatorStatus.TrainPulse; break;
+                            case StimulatorPulseType.SinglePulse: statusNew = StimulatorStatus.STATUS_SINGLE; break;
+                            case StimulatorPulseType.ContinousPulse: statusNew = StimulatorStatus.STATUS_CONTINUE; break;
+                            case StimulatorPulseType.TrainPulse: statusNew = StimulatorStatus.STATUS_TRAIN; break;
                             }
                         config2.SetChannelStatus(channel, statusNew, it.PulseType);
                         }
@@ -438,13 +438,33 @@ namespace MyoPULSE3
                 var pusi = config2.PeriodicUpdateStimulatorInfo;
 
                 int channel = 0;
-                StimulatorStatus[] permissiveMask = { StimulatorStatus.ContinuesPulse, StimulatorStatus.TrainPulse };
+                StimulatorStatus[] permissiveMask = { StimulatorStatus.STATUS_CONTINUE, StimulatorStatus.STATUS_TRAIN };
                 foreach (var it in pusi.Channels)
                     {
                     channel++;
                     if (permissiveMask.Contains(it.Status))
                         {
-                        config2.SetChannelStatus(channel, StimulatorStatus.DsiPaused, it.PulseType);
+                        config2.SetChannelStatus(channel, StimulatorStatus.STATUS_PAUSE, it.PulseType);
+                        }
+                    }
+                }
+            }
+
+        private void StopAllChannelsClick(Object o)
+            {
+            using (var config = new SharedConfigLock())
+                {
+                var config2 = config.Instance;
+                var pusi = config2.PeriodicUpdateStimulatorInfo;
+
+                int channel = 0;
+                StimulatorStatus[] permissiveMask = { StimulatorStatus.STATUS_PAUSE, StimulatorStatus.STATUS_SINGLE, StimulatorStatus.STATUS_CONTINUE, StimulatorStatus.STATUS_TRAIN };
+                foreach (var it in pusi.Channels)
+                    {
+                    channel++;
+                    if (permissiveMask.Contains(it.Status))
+                        {
+                        config2.SetChannelStatus(channel, StimulatorStatus.STATUS_NOPULSE, it.PulseType);
                         }
                     }
                 }
@@ -669,19 +689,19 @@ namespace MyoPULSE3
         private void OnRibbonGroupPulseTypeTrainClicked(object obj)
             {
             RadPane current = this.mainview.GraphRadPaneGroup?.SelectedPane;
-            SwitchProtocolsPulseType(current, StimulatorPulseType.train);
+            SwitchProtocolsPulseType(current, StimulatorPulseType.TrainPulse);
             }
 
         private void OnRibbonGroupPulseTypeContClicked(object obj)
             {
             RadPane current = this.mainview.GraphRadPaneGroup?.SelectedPane;
-            SwitchProtocolsPulseType(current, StimulatorPulseType.continues);
+            SwitchProtocolsPulseType(current, StimulatorPulseType.ContinousPulse);
             }
 
         private void OnRibbonGroupPulseTypeSingleClicked(object obj)
             {
             RadPane current = this.mainview.GraphRadPaneGroup?.SelectedPane;
-            SwitchProtocolsPulseType(current, StimulatorPulseType.single);
+            SwitchProtocolsPulseType(current, StimulatorPulseType.SinglePulse);
             }
 
         #endregion
@@ -804,14 +824,14 @@ namespace MyoPULSE3
             ProtocolDiagram.MainWindow current = this.mainview.GraphRadPaneGroup?.SelectedPane?.Content as ProtocolDiagram.MainWindow;
             if (current != null)
                 {
-                if (current.PulseType != StimulatorPulseType.train)
+                if (current.PulseType != StimulatorPulseType.TrainPulse)
                     {
                     string pulseText = String.Empty;
                     switch (current.PulseType)
                         {
-                        case StimulatorPulseType.unknown: pulseText = "Unknown"; break;
-                        case StimulatorPulseType.single: pulseText = "Single"; break;
-                        case StimulatorPulseType.continues: pulseText = "Continue"; break;
+                        case StimulatorPulseType.UnknownPulse: pulseText = "Unknown"; break;
+                        case StimulatorPulseType.SinglePulse: pulseText = "Single"; break;
+                        case StimulatorPulseType.ContinousPulse: pulseText = "Continue"; break;
                         default: pulseText = "?"; break;
                         }
                     MessageBox.Show(String.Format("{0} pulse type cannot be saved to file.\nTrain is the only pulse that can be saved to file", pulseText), "Save to file error", MessageBoxButton.OK, MessageBoxImage.Error);

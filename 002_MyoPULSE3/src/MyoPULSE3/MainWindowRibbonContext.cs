@@ -22,7 +22,7 @@ namespace MyoPULSE3 {
         /// </summary>
         public bool AnyConnected {
             get {
-                using(var config = new GUPProgramShared.SharedConfigLock()) {
+                using(var config = new MyoPULSE3.SharedConfigLock()) {
                     return config.Instance.AnyConnected;
                 }
             }
@@ -62,7 +62,7 @@ namespace MyoPULSE3 {
         }
 
         public MainWindowRibbonContext() {
-            using(var config = new GUPProgramShared.SharedConfigLock()) {
+            using(var config = new MyoPULSE3.SharedConfigLock()) {
                 config.Instance.PropertyChanged += MainWindowRibbonContext_PropertyChanged;
             }
             ProtocolsPulseTypeModel = new RibbonProtocolsPulseTypeModel();

@@ -2,20 +2,13 @@
  * Provides an attached pane-type property that docking panes can carry, defaulting to Normal, and
  * a row style selector that shows unread emails in bold.
  */
-using DSEDotNet;
-using MyoPULSE.Constants;
-using MyoPULSE3.GlobalConstants;
 using MyoPULSE3.StimulatorViewModels;
-using MyoPULSE3.WrappedCalls;
 using System.Security.Cryptography;
 using System.Timers;
 using Telerik.Windows.Controls.Docking;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Resources;
-using Telerik.Windows.Controls.RibbonView;
-using DSEDotNet.Constants;
-using DSEDotNet.Parameters;
 
 namespace MyoPULSE3
 {

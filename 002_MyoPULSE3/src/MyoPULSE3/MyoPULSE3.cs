@@ -5,6 +5,13 @@ namespace MyoPULSE3
         Read,
         Unread
     }
+    /// <summary>
+    /// A message row; EmailRowStyleSelector shows unread ones in bold.
+    /// </summary>
+    public class Email
+    {
+        public EmailStatus Status { get; set; }
+    }
     public enum PaneType : int
     {
         Normal,

@@ -1,4 +1,3 @@
-using Dahomey.Cbor.Serialization;
 using OBRAZO;
 using OBRAZO.DataModels;
 using System;
@@ -367,7 +366,7 @@ namespace ProtocolDiagram
                     Info = new StimulatorInfo
                     {
                         PulseType = type,
-                        Status = StimulatorStatus.NotConnected
+                        Status = StimulatorStatus.STATUS_NOPULSE
                     },
                     Train = new PulseTrain(),
                 };
@@ -390,7 +389,7 @@ namespace ProtocolDiagram
                     NumberOfTrains = 3,
                     NumberOfPulsesInTrain = 6,
                     IncrementDecrementPauseBetweenGroups = 0,
-                    SimplePulseShape = PulseShape.IsSquare,
+                    SimplePulseShape = PulseShape.Bipolar,
                     SimpleLowPulseTime = 60,
                     SimpleHighPulseTime = 20,
                     SimplePulseVoltage = 10,

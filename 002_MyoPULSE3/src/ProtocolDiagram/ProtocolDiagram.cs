@@ -40,10 +40,10 @@ namespace ProtocolDiagram
             {
                 switch (_pulseType)
                 {
-                    case StimulatorPulseType.Unknown: return "Unknown";
-                    case StimulatorPulseType.Single: return "Single";
-                    case StimulatorPulseType.Continue: return "Continue";
-                    case StimulatorPulseType.Train: return "Train";
+                    case StimulatorPulseType.UnknownPulse: return "Unknown";
+                    case StimulatorPulseType.SinglePulse: return "Single";
+                    case StimulatorPulseType.ContinousPulse: return "Continue";
+                    case StimulatorPulseType.TrainPulse: return "Train";
                 }
                 return "";
             }
@@ -52,16 +52,16 @@ namespace ProtocolDiagram
                 switch (value)
                 {
                     case "Unknown":
-                        _pulseType = StimulatorPulseType.Unknown;
+                        _pulseType = StimulatorPulseType.UnknownPulse;
                         break;
                     case "Single":
-                        _pulseType = StimulatorPulseType.Single;
+                        _pulseType = StimulatorPulseType.SinglePulse;
                         break;
                     case "Continue":
-                        _pulseType = StimulatorPulseType.Continue;
+                        _pulseType = StimulatorPulseType.ContinousPulse;
                         break;
                     case "Train":
-                        _pulseType = StimulatorPulseType.Train;
+                        _pulseType = StimulatorPulseType.TrainPulse;
                         break;
                 }
                 OnNotifyPropertyChanged("PulseType");

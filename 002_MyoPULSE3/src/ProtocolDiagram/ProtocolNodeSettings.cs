@@ -21,7 +21,7 @@ namespace ProtocolDiagram
         private bool _changing = false;
         private PulseGroup2 _group;
         private DiagramColors colors;
-        private StimulatorPulseType _pulseType = StimulatorPulseType.Unknown;
+        private StimulatorPulseType _pulseType = StimulatorPulseType.UnknownPulse;
 
         public bool IsLastGroup
         {
@@ -53,7 +53,7 @@ namespace ProtocolDiagram
         {
             get
             {
-                return _pulseType == StimulatorPulseType.Train;
+                return _pulseType == StimulatorPulseType.TrainPulse;
             }
         }
 
@@ -70,7 +70,7 @@ namespace ProtocolDiagram
         {
             get
             {
-                if (_pulseType == StimulatorPulseType.Single)
+                if (_pulseType == StimulatorPulseType.SinglePulse)
                     return Visibility.Collapsed;
                 return Visibility.Visible;
             }

@@ -8,9 +8,8 @@ using System.Windows.Shapes;
 using System.Globalization;
 using System.IO;
 using OBRAZO.Graphics;
-using OBRAZO.Data;
 using OBRAZO.DataModels;
-using Telerik.Windows.Controls.Windows11Palette;
+using Telerik.Windows.Controls;
 
 namespace ProtocolDiagram
 {
@@ -270,7 +269,7 @@ namespace ProtocolDiagram
                     double small_step   = small_hstep;
                     double small_height2 = small_height;
 
-                    if (ginfo.group.SimplePulseShape == PulseShape.p000)
+                    if (ginfo.group.SimplePulseShape == PulseShape.Bipolar)
                     {
                         small_step = small_hstep*2;
                     }
@@ -290,7 +289,7 @@ namespace ProtocolDiagram
                         {
                             switch (ginfo.group.SimplePulseShape) 
                             {
-                                case PulseShape.p000:
+                                case PulseShape.Bipolar:
 
                                     Pdu.LineTo(text_x, ginfo.y-     small_height2, pathClr, pathThickness, z);
                                     text_x -= small_height;
@@ -315,7 +314,7 @@ namespace ProtocolDiagram
                                     Pdu.MoveTo(text_x, ginfo.y);
                                     break;
 
-                                case PulseShape.p100:
+                                case PulseShape.PositiveMonopolar:
                                     Pdu.LineTo(text_x, ginfo.y - small_height2, pathClr, pathThickness, z);
                                     text_x -= small_height;
                                     if (text_x < ginfo.startx)
@@ -329,7 +328,7 @@ namespace ProtocolDiagram
                                     Pdu.MoveTo(text_x, ginfo.y);
                                     break;
 
-                                case PulseShape.p010:
+                                case PulseShape.NegativeMonopolar:
                                     Pdu.LineTo(text_x, ginfo.y + small_height2, pathClr, pathThickness, z);
                                     text_x -= small_height;
                                     if (text_x < ginfo.startx)
@@ -353,7 +352,7 @@ namespace ProtocolDiagram
                         {
                             switch (ginfo.group.SimplePulseShape)
                             {
-                                case PulseShape.p000:
+                                case PulseShape.Bipolar:
                                     Pdu.LineTo(text_x, ginfo.y - small_height2, pathClr, pathThickness, z);
                                     text_x += small_height;
                                     if (text_x > ginfo.endx)
@@ -377,7 +376,7 @@ namespace ProtocolDiagram
                                     Pdu.MoveTo(text_x, ginfo.y);
                                     break;
 
-                                case PulseShape.p100:
+                                case PulseShape.PositiveMonopolar:
                                     Pdu.LineTo(text_x, ginfo.y - small_height2, pathClr, pathThickness, z);
                                     text_x += small_height;
                                     if (text_x > ginfo.endx)
@@ -391,7 +390,7 @@ namespace ProtocolDiagram
                                     Pdu.MoveTo(text_x, ginfo.y);
                                     break;
 
-                                case PulseShape.p010:
+                                case PulseShape.NegativeMonopolar:
                                     Pdu.LineTo(text_x, ginfo.y + small_height2, pathClr, pathThickness, z);
                                     text_x += small_height;
                                     if (text_x > ginfo.endx)

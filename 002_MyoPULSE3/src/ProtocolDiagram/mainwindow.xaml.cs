@@ -11,7 +11,6 @@ using OBRAZO;
 using OBRAZO.DataModels;
 using OBRAZO.Graphics;
 using MyoPULSE3;
-using static CommonUtilities.ColorSetFunctions;
 using Path = System.Windows.Shapes.Path;
 using Rect = OBRAZO.Graphics.Rect;
 
@@ -77,7 +76,7 @@ namespace ProtocolDiagram   {
             }
             if (protocol == null)
             {
-                protocol = DiagramModelTest.CreateCompleteProtocol(channel, StimulatorPulseType.BurstStimulation);
+                protocol = DiagramModelTest.CreateCompleteProtocol(channel, StimulatorPulseType.TrainPulse);
             }
 
             diagrammodel = new DiagramModel() { Channel = channel, Protocol = protocol };
@@ -247,7 +246,7 @@ namespace ProtocolDiagram   {
             ChannelData2 channelData = new ChannelData2();
             channelData.Channel = 0;
             channelData.Enabled = true;
-            channelData.Info = new StimulatorInfo() { PulseType = this.diagrammodel.Protocol.Protocols[0].Info.PulseType, Status = StimulatorStatus.Idle };
+            channelData.Info = new StimulatorInfo() { PulseType = this.diagrammodel.Protocol.Protocols[0].Info.PulseType, Status = StimulatorStatus.STATUS_NOPULSE };
             channelData.Train = new PulseTrain();
             channelData.MasterTrigger = 0;
             channelData.PulseGroupCount = (byte)pulsegroups.Count;
@@ -293,7 +292,7 @@ namespace ProtocolDiagram   {
         {
             Canvas drawingcanvas = this.graphcanvas;
 
-            StimulatorPulseType type = StimulatorPulseType.EvokedTetanus;
+            StimulatorPulseType type = StimulatorPulseType.ContinousPulse;
 
             if (ProtocolOverview != null)
             {
@@ -303,7 +302,7 @@ namespace ProtocolDiagram   {
                 }
             }
 
-            if (type != StimulatorPulseType.BurstStimulation)
+            if (type != StimulatorPulseType.TrainPulse)
             {
                 drawingcanvas.Children.Clear();
                 return;
@@ -429,9 +428,9 @@ namespace ProtocolDiagram   {
 
             switch (shape)
             {
-                case PulseShape.Biphasic:
-                case PulseShape.Positive:
-                case PulseShape.Negative:
+                case PulseShape.Bipolar:
+                case PulseShape.PositiveMonopolar:
+                case PulseShape.NegativeMonopolar:
                     retval = totalwidth * count;
                     break;
             }

@@ -119,12 +119,12 @@ namespace ProtocolDiagram
                 {
                     switch (Settings.PulseType)
                     {
-                        case OBRAZO.DataModels.StimulatorPulseType.BurstStimulation:
-                        case OBRAZO.DataModels.StimulatorPulseType.EvokedTetanus:
+                        case OBRAZO.DataModels.StimulatorPulseType.TrainPulse:
+                        case OBRAZO.DataModels.StimulatorPulseType.ContinousPulse:
                             return 400;
 
-                        case OBRAZO.DataModels.StimulatorPulseType.NerveStimulation:
-                        case OBRAZO.DataModels.StimulatorPulseType.VolitionalStrength:
+                        case OBRAZO.DataModels.StimulatorPulseType.SinglePulse:
+                        case OBRAZO.DataModels.StimulatorPulseType.UnknownPulse:
                             return 200;
                     }
                 }

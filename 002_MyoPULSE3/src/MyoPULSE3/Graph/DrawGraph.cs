@@ -10,7 +10,6 @@
 using OBRAZO;
 using OBRAZO.DataModels;
 using OBRAZO.DataModels.Session;
-using OBRAZO.Graphs;
 using System;
 using System.Windows.Controls;
 using System.Windows.Shapes;
@@ -76,13 +75,13 @@ namespace MyoPULSE3.Graph
             ystart += 20;
             switch (group.SimplePulseShape)
             {
-                case PulseShape.PULSE_SHAPE_FIRST_NEGATIVE:
+                case PulseShape.Bipolar:
                     ystart += height / 2;
                     break;
-                case PulseShape.PULSE_SHAPE_FIRST_POSITIVE:
+                case PulseShape.PositiveMonopolar:
                     ystart += height / 2;
                     break;
-                case PulseShape.PULSE_SHAPE_TRIANGLE:
+                case PulseShape.NegativeMonopolar:
                     ystart += height / 2;
                     break;
             }

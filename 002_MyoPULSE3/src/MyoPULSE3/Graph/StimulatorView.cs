@@ -80,7 +80,7 @@ namespace MyoPULSE3.Graph
             int idx = 0;
             for (int index = 0; index < channels; index++)
             {
-                if (_graphModel.GetStimulatorChannelInfo(index).Status > StimulatorStatus.Disconnected)
+                if (_graphModel.GetStimulatorChannelInfo(index).Status > StimulatorStatus.STATUS_NOPULSE)
                 {
                     idx = 0;
                     nRunning2 = true;
@@ -94,9 +94,9 @@ namespace MyoPULSE3.Graph
             for (int index = 0; index < channels; index++)
             {
                 OBRAZO.DataModels.StimulatorInfo stimulatorChannelInfo = _graphModel.GetStimulatorChannelInfo(index);
-                if (stimulatorChannelInfo.Status > StimulatorStatus.Disconnected || !nRunning2)
+                if (stimulatorChannelInfo.Status > StimulatorStatus.STATUS_NOPULSE || !nRunning2)
                 {
-                    if (stimulatorChannelInfo.PulseType > StimulatorPulseType.SimpleSinglePulse)
+                    if (stimulatorChannelInfo.PulseType > StimulatorPulseType.SinglePulse)
                     {
                         OBRAZO.DataModels.Session.PulseGroupData currentRunningGroup = _graphModel.GetCurrentRunningGroup(index);
                         if (currentRunningGroup != null && !stimulatorChannelInfo.DigitalIn && currentRunningGroup.DigitalInputSelect == 1)
@@ -156,11 +156,11 @@ namespace MyoPULSE3.Graph
                     w = width,
                     h = num
                 };
-                if (stimulatorChannelInfo2.PulseType == StimulatorPulseType.ContinuosPulse)
+                if (stimulatorChannelInfo2.PulseType == StimulatorPulseType.ContinousPulse)
                 {
                     DrawContinousPulse(pdu, index, 0.0, num2, width, num, flag, Brushes.Black, 1.0);
                 }
-                else if (stimulatorChannelInfo2.PulseType == StimulatorPulseType.CompleteTrainPulse)
+                else if (stimulatorChannelInfo2.PulseType == StimulatorPulseType.TrainPulse)
                 {
                     DrawCompleteTrainPulse(index, 0.0, num2, width, num, flag);
                 }
@@ -302,13 +302,13 @@ namespace MyoPULSE3.Graph
             yStart += 20.0;
             switch (shape)
             {
-                case PulseShape.SinBiPhasic:
+                case PulseShape.Bipolar:
                     yStart += height / 2.0;
                     break;
-                case PulseShape.SquireMonoPhasic:
+                case PulseShape.NegativeMonopolar:
                     yStart += height / 2.0;
                     break;
-                case PulseShape.SquireSinglePhasicPos:
+                case PulseShape.PositiveMonopolar:
                     yStart += height / 2.0;
                     break;
             }
@@ -383,13 +383,13 @@ namespace MyoPULSE3.Graph
                     double num16 = pulseTrain2.TrainTime * num8 + 0.5;
                     switch ((PulseShape)pulseGroup.Shape)
                     {
-                        case PulseShape.SinBiPhasic:
+                        case PulseShape.Bipolar:
                             pdu.FillSolidRect(num12 + 0.5, num13 + 0.5, num16, 0.0 - (2.0 * num13 + 0.5), Brushes.Black);
                             break;
-                        case PulseShape.SquireSinglePhasicPos:
+                        case PulseShape.PositiveMonopolar:
                             pdu.FillSolidRect(num12 + 0.5, num13 + 0.5, num16, 0.0 - (num13 + 0.5), Brushes.Black);
                             break;
-                        case PulseShape.SquireMonoPhasic:
+                        case PulseShape.NegativeMonopolar:
                             pdu.FillSolidRect(num12 + 0.5, num13 + 0.5, num16, num13, Brushes.Black);
                             break;
                     }
@@ -402,7 +402,7 @@ namespace MyoPULSE3.Graph
                         bool isLast = num17 == pulseTrain2.PulseCount - 1;
                         switch ((PulseShape)pulseGroup.Shape)
                         {
-                            case PulseShape.SinBiPhasic:
+                            case PulseShape.Bipolar:
                                 if (num17 % 2 == 0)
                                 {
                                     DrawPositivePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
@@ -412,10 +412,10 @@ namespace MyoPULSE3.Graph
                                     DrawNegativePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
                                 }
                                 break;
-                            case PulseShape.SquireSinglePhasicPos:
+                            case PulseShape.PositiveMonopolar:
                                 DrawPositivePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
                                 break;
-                            case PulseShape.SquireMonoPhasic:
+                            case PulseShape.NegativeMonopolar:
                                 DrawNegativePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
                                 break;
                         }
@@ -470,7 +470,7 @@ namespace MyoPULSE3.Graph
                     break;
                 }
                 pdu.MoveTo(num4, num3);
-                if (obj.SimplePulseShape == PulseShape.SquireSinglePhasicPos || (num8 % 2 == 0 && obj.SimplePulseShape == PulseShape.SinBiPhasic))
+                if (obj.SimplePulseShape == PulseShape.PositiveMonopolar || (num8 % 2 == 0 && obj.SimplePulseShape == PulseShape.Bipolar))
                 {
                     pdu.LineTo(num4, num3 - num11, Brushes.Black, 1.0);
                     num4 += num12;
@@ -611,13 +611,13 @@ namespace MyoPULSE3.Graph
                     double num16 = pulseTrain.TrainTime * num10 + 0.5;
                     switch ((PulseShape)pulseGroup2.Shape)
                     {
-                        case PulseShape.SinBiPhasic:
+                        case PulseShape.Bipolar:
                             pdu.FillSolidRect(num12 + 0.5, yStart + (num13 + 0.5), num16, 0.0 - (2.0 * num13 + 0.5), Brushes.Black);
                             break;
-                        case PulseShape.SquireSinglePhasicPos:
+                        case PulseShape.PositiveMonopolar:
                             pdu.FillSolidRect(num12 + 0.5, yStart, num16, 0.0 - (num13 + 0.5), Brushes.Black);
                             break;
-                        case PulseShape.SquireMonoPhasic:
+                        case PulseShape.NegativeMonopolar:
                             pdu.FillSolidRect(num12 + 0.5, yStart, num16, num13, Brushes.Black);
                             break;
                     }
@@ -629,7 +629,7 @@ namespace MyoPULSE3.Graph
                     bool isLast = num17 == pulseTrain.PulseCount - 1;
                     switch ((PulseShape)pulseGroup2.Shape)
                     {
-                        case PulseShape.SinBiPhasic:
+                        case PulseShape.Bipolar:
                             if (num17 % 2 == 0)
                             {
                                 DrawPositivePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
@@ -639,10 +639,10 @@ namespace MyoPULSE3.Graph
                                 DrawNegativePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
                             }
                             break;
-                        case PulseShape.SquireSinglePhasicPos:
+                        case PulseShape.PositiveMonopolar:
                             DrawPositivePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
                             break;
-                        case PulseShape.SquireMonoPhasic:
+                        case PulseShape.NegativeMonopolar:
                             DrawNegativePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
                             break;
                     }
@@ -658,7 +658,7 @@ namespace MyoPULSE3.Graph
         {
             PulseGroup2 currentGroup = _graphModel.CompleteProtocol.GetCurrentGroup(channel);
             height -= 30.0;
-            float num = ((currentGroup.SimplePulseShape == PulseShape.SinBiPhasic) ? 180 : 90);
+            float num = ((currentGroup.SimplePulseShape == PulseShape.Bipolar) ? 180 : 90);
             int num2 = 80;
             if (voltageScale && currentGroup.SimplePulseVoltage < 75.0)
             {
@@ -667,7 +667,7 @@ namespace MyoPULSE3.Graph
                 {
                     num2++;
                 }
-                num = ((currentGroup.SimplePulseShape == PulseShape.SinBiPhasic) ? (num2 * 2 + 10) : (num2 + 10));
+                num = ((currentGroup.SimplePulseShape == PulseShape.Bipolar) ? (num2 * 2 + 10) : (num2 + 10));
             }
             double num3 = height / (double)num;
             double num4 = width / fWindowSize;
@@ -684,13 +684,13 @@ namespace MyoPULSE3.Graph
             {
                 switch (currentGroup.SimplePulseShape)
                 {
-                    case PulseShape.SquireMonoPhasic:
+                    case PulseShape.NegativeMonopolar:
                         DrawNegativePulse(pdu, ref num6, yStart, num8, num9, num7, isLast: false, System.Windows.Media.Brushes.Black, 1.0);
                         break;
-                    case PulseShape.SquireSinglePhasicPos:
+                    case PulseShape.PositiveMonopolar:
                         DrawPositivePulse(pdu, ref num6, yStart, num8, num9, num7, isLast: false, System.Windows.Media.Brushes.Black, 1.0);
                         break;
-                    case PulseShape.SinBiPhasic:
+                    case PulseShape.Bipolar:
                         DrawPositivePulse(pdu, ref num6, yStart, num8, num9, num7, isLast: false, System.Windows.Media.Brushes.Black, 1.0);
                         DrawNegativePulse(pdu, ref num6, yStart, num8, num9, num7, isLast: false, System.Windows.Media.Brushes.Black, 2.0);
                         break;

@@ -83,7 +83,7 @@ namespace MyoPULSE3.Graph
             }
            
             Canvas.CreateBitmap();
-            _channels = Math.Min(Session.Values.Count, OBRAZO.SharedConfig.Instance().License.NumberOfChannels);
+            _channels = Math.Min(Session.Values.Count, MyoPULSE3.SharedConfig.Instance().License.NumberOfChannels);
 
             if (_channels < 1 || _channels > OBRAZO.Constants.STIMULATOR_CHANNELS)
             {
@@ -195,7 +195,7 @@ namespace MyoPULSE3.Graph
                                 DrawContinousPulse(ref du, c, 0, yTop, width, channelheight, VoltageScale);
                                 break;
 
-                            case StimulatorPulseType.PulseTrain:
+                            case StimulatorPulseType.TrainPulse:
                                 DrawAllGroupTrainPulse(ref du, c, 0, yTop, width, channelheight, VoltageScale);
                                 break;
                         }
@@ -249,7 +249,7 @@ namespace MyoPULSE3.Graph
                 }
 
                 PulseGroupData group = GraphModel.GetPulseGroup(channel, (int)runningGroup);
-                double yHeight = (group.Shape == (int)PulseShape.Both ? 180.0 : 90.0);
+                double yHeight = (group.Shape == (int)PulseShape.Bipolar ? 180.0 : 90.0);
                 double yVoltage = 80.0;
                 int trainCount = GraphModel.GetTrainCount(channel, groupCount > 0 ? groupCount - 1 : groupCount);
                 PulseTrainData lastTrain = GraphModel.GetPulseTrain(channel, groupCount > 0 ? groupCount - 1 : groupCount, trainCount > 0 ? trainCount - 1 : trainCount);
@@ -263,7 +263,7 @@ namespace MyoPULSE3.Graph
                         yVoltage++;
                     }
 
-                    yHeight = (group.Shape == (int)PulseShape.Both ? yVoltage * 2.0 + 10.0 : yVoltage + 10.0);
+                    yHeight = (group.Shape == (int)PulseShape.Bipolar ? yVoltage * 2.0 + 10.0 : yVoltage + 10.0);
                 }
 
                 WindowSize = running;
@@ -300,15 +300,15 @@ namespace MyoPULSE3.Graph
 
                             switch (GraphModel.GetCurrentGroup(channel, -1).SimplePulseShape)
                             {
-                                case PulseShape.Both:
+                                case PulseShape.Bipolar:
                                     du.FillSolidRect((int)curLeft, yStart + curH, curTT, -(2.0 * curH), System.Windows.Media.Colors.Black);
                                     break;
 
-                                case PulseShape.Positive:
+                                case PulseShape.PositiveMonopolar:
                                     du.FillSolidRect((int)curLeft, yStart, curTT, -curH, System.Windows.Media.Colors.Black);
                                     break;
 
-                                case PulseShape.Negative:
+                                case PulseShape.NegativeMonopolar:
                                     du.FillSolidRect((int)curLeft, yStart, curTT, curH, System.Windows.Media.Colors.Black);
                                     break;
                             }
@@ -323,15 +323,15 @@ namespace MyoPULSE3.Graph
 
                                 switch (pulseShape)
                                 {
-                                    case PulseShape.Negative:
+                                    case PulseShape.NegativeMonopolar:
                                         du.DrawNegativePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, blank2);
                                         break;
 
-                                    case PulseShape.Positive:
+                                    case PulseShape.PositiveMonopolar:
                                         du.DrawPositivePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, blank2);
                                         break;
 
-                                    case PulseShape.Both:
+                                    case PulseShape.Bipolar:
                                         {
                                             if (k % 2 == 0)
                                             {
@@ -429,7 +429,7 @@ namespace MyoPULSE3.Graph
                 points.Add(xStart);
                 points.Add(yAxis);
 
-                if (group.SimplePulseShape == PulseShape.Positive || (pulseCount % 2 == 0 && group.SimplePulseShape == PulseShape.Both))
+                if (group.SimplePulseShape == PulseShape.PositiveMonopolar || (pulseCount % 2 == 0 && group.SimplePulseShape == PulseShape.Bipolar))
                 {
 
                     points.Add(xStart);
@@ -552,7 +552,7 @@ namespace MyoPULSE3.Graph
 
             height -= RIGHT_BORDER;
 
-            double yHeight = (group.SimplePulseShape == PulseShape.Both ? 180.0 : 90.0);
+            double yHeight = (group.SimplePulseShape == PulseShape.Bipolar ? 180.0 : 90.0);
             double yVoltage =80.0;
 
             if (voltageScale && group.SimplePulseVoltage < 75)
@@ -564,7 +564,7 @@ namespace MyoPULSE3.Graph
                     yVoltage++;
                 }
 
-                yHeight = (group.SimplePulseShape == PulseShape.Both ? yVoltage * 2.0 + 10.0 : yVoltage + 10.0);
+                yHeight = (group.SimplePulseShape == PulseShape.Bipolar ? yVoltage * 2.0 + 10.0 : yVoltage + 10.0);
             }
 
             System.Windows.Media.Color fore = Telerik.Windows.Controls.Windows11Palette.Palette.PrimaryForegroundColor;
@@ -584,7 +584,7 @@ namespace MyoPULSE3.Graph
             double curHPW = group.SimpleHighPulseTime * xStep;
             double curLPW = group.SimpleLowPulseTime* xStep;
 
-            if (group.SimplePulseShape == PulseShape.Both)
+            if (group.SimplePulseShape == PulseShape.Bipolar)
             {
                 left1 = width / 2 - (curHPW + curLPW + curHPW + curLPW) / 2.0;
             }
@@ -597,16 +597,16 @@ namespace MyoPULSE3.Graph
 
             switch (group.SimplePulseShape)
             {
-                case PulseShape.Both:
+                case PulseShape.Bipolar:
                     du.DrawPositivePulse(ref left1, yStart, curHPW, curLPW, curH, false, fore);
                     du.DrawNegativePulse(ref left1, yStart, curHPW, curLPW, curH, false, fore);
                     break;
 
-                case PulseShape.Negative:
+                case PulseShape.NegativeMonopolar:
                     du.DrawNegativePulse(ref left1, yStart, curHPW, curLPW, curH, false, fore);
                     break;
 
-                case PulseShape.Positive:
+                case PulseShape.PositiveMonopolar:
                     du.DrawPositivePulse(ref left1, yStart, curHPW, curLPW, curH, false, fore);                    
                     break;
             }
@@ -630,7 +630,7 @@ namespace MyoPULSE3.Graph
 
             height -= RIGHT_BORDER;
 
-            double yHeight = (group.SimplePulseShape == PulseShape.Both ? 180.0 : 90.0);
+            double yHeight = (group.SimplePulseShape == PulseShape.Bipolar ? 180.0 : 90.0);
             double yVoltage = 80.0;
 
             if (voltageScale && group.SimplePulseVoltage < 75)
@@ -642,7 +642,7 @@ namespace MyoPULSE3.Graph
                     yVoltage++;
                 }
 
-                yHeight = (group.SimplePulseShape == PulseShape.Both ? yVoltage * 2.0 + 10.0 : yVoltage + 10.0);
+                yHeight = (group.SimplePulseShape == PulseShape.Bipolar ? yVoltage * 2.0 + 10.0 : yVoltage + 10.0);
             }
 
             double running = GraphModel.CalculatePulseTime(channel);
@@ -668,16 +668,16 @@ namespace MyoPULSE3.Graph
 
                 switch (group.SimplePulseShape)
                 {
-                    case PulseShape.Both:
+                    case PulseShape.Bipolar:
                         du.DrawPositivePulse(ref left1, yStart, curHPW, curLPW, curH, false, fore);
                         du.DrawNegativePulse(ref left1, yStart, curHPW, curLPW, curH, false, fore);
                         break;
 
-                    case PulseShape.Negative:
+                    case PulseShape.NegativeMonopolar:
                         du.DrawNegativePulse(ref left1, yStart, curHPW, curLPW, curH, false, fore);
                         break;
 
-                    case PulseShape.Positive:
+                    case PulseShape.PositiveMonopolar:
                         du.DrawPositivePulse(ref left1, yStart, curHPW, curLPW, curH, false, fore);                        
                         break;
                 }
@@ -694,15 +694,15 @@ namespace MyoPULSE3.Graph
             yStart = yStart + 20;
             switch (shape)
             {
-                case PulseShape.Both:
+                case PulseShape.Bipolar:
                     yStart = yStart + height/2;
                     break;
 
-                case PulseShape.Positive:
+                case PulseShape.PositiveMonopolar:
                     yStart += height/2;
                     break;
 
-                case PulseShape.Negative:
+                case PulseShape.NegativeMonopolar:
                     yStart += height/2;
                     break;
             }

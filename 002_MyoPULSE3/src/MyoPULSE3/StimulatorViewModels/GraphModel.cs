@@ -320,16 +320,16 @@ namespace MyoPULSE3.StimulatorViewModels
             {
                 switch (this.PeriodicUpdateStimulatorInfo.Channels[channel].PulseType)
                 {
-                    case StimulatorPulseType.PULSETYPE_SINGLE_1:
+                    case StimulatorPulseType.SinglePulse:
                         time = this.CompleteProtocol.Protocols[channel].PulseGroup2[0].SimpleHighPulseTime;
                         break;
-                    case StimulatorPulseType.PULSETYPE_CONTINUING_2:
-                    case StimulatorPulseType.PULSETYPE_TRAIN_3:
+                    case StimulatorPulseType.ContinousPulse:
+                    case StimulatorPulseType.TrainPulse:
                         for (int ix = 0; ix < this.CompleteProtocol.Protocols[channel].PulseGroupCount; ix++)
                         {
                             PulseGroup2 g = this.CompleteProtocol.Protocols[channel].PulseGroup2[ix];
                             float t = g.SimpleHighPulseTime + g.SimpleLowPulseTime;
-                            if (g.SimplePulseShape == PulseShape.PULSE_SHAPE_FIRST_NEGATIVE)
+                            if (g.SimplePulseShape == PulseShape.Bipolar)
                                 t *= 2;
                             time += t;
                         }

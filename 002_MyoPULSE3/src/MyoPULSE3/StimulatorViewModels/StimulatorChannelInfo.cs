@@ -50,13 +50,13 @@ namespace MyoPULSE3.StimulatorViewModels
             {
                 switch (_info.PulseType)
                 {
-                    case OBRAZO.DataModels.StimulatorPulseType.PULSETYPE_UNKNOWN:
+                    case OBRAZO.DataModels.StimulatorPulseType.UnknownPulse:
                         return "Unknown";
-                    case OBRAZO.DataModels.StimulatorPulseType.PULSETYPE_SINGLE_1:
+                    case OBRAZO.DataModels.StimulatorPulseType.SinglePulse:
                         return "Single";
-                    case OBRAZO.DataModels.StimulatorPulseType.PULSETYPE_CONTINUING_2:
+                    case OBRAZO.DataModels.StimulatorPulseType.ContinousPulse:
                         return "Continue";
-                    case OBRAZO.DataModels.StimulatorPulseType.PULSETYPE_TRAIN_3:
+                    case OBRAZO.DataModels.StimulatorPulseType.TrainPulse:
                         return "Train";
                 }
                 return "";

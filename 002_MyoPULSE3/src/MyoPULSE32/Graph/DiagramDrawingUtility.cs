@@ -1,4 +1,3 @@
-using MyoPULSE32.Graph.Interfaces;
 using System;
 using System.Linq;
 using System.Windows;
@@ -97,7 +96,7 @@ namespace MyoPULSE32.Graph
                 if (y0 + h > _clipArea.Y2)
                     h = (_clipArea.Y2 - y0);
             }
-            Canvas.AddLine(x0, y0, x0 + w, y0 + h, pen, (double)thickness);
+            Canvas.AddLine(x0, y0, x0 + w, y0 + h, pen, thickness);
             X = (x > X) ? (x0 + w) : (x0);
             Y = (y > Y) ? (y0 + h) : (y0);
         }

@@ -4,10 +4,8 @@ using System.IO;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Threading;
-using MyoPULSE32.Identify;
 using Dahomey.Cbor.ObjectModel;
 using Dahomey.Cbor;
-using MyoPULSE3.Stimulator.StimulatorModels;
 namespace MyoPULSE32.StimulatorSharedConfig
 {
     public class UserConfig
