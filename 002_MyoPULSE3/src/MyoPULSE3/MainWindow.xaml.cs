@@ -52,6 +52,8 @@ namespace MyoPULSE3
             this.ribbonSaveButtonSimplified.Command = this.ribbonSaveButton.Command;
             this.ribbonExportToPDFButton.Command = new DelegateCommand(RibbonExportToPDFCommandExecute, RibbonSinglePulse_CanClick);
             this.ribbonExportToPDFButtonSimplified.Command = this.ribbonExportToPDFButton.Command;
+            this.ribbonExportToTextButton.Command = new DelegateCommand(RibbonExportToTextCommandExecute, RibbonSinglePulse_CanClick);
+            this.ribbonExportToTextButtonSimplified.Command = this.ribbonExportToTextButton.Command;
             this.ribbonChannelsGrid.Command = new DelegateCommand(OnRibbonButtonChannelsGridClick, RibbonSinglePulse_CanClick);
             this.ribbonChannelsGridSimplified.Command = this.ribbonChannelsGrid.Command;
             this.ribbonProtocolsSave.Command = new DelegateCommand(OnRibbonProtocolsSave_Clicked, OnRibbonProtocolsSave_CanClick);
@@ -884,6 +886,7 @@ namespace MyoPULSE3
             (this.ribbonUploadToStimulator.Command as DelegateCommand).InvalidateCanExecute();
             (this.ribbonProtocolsSave.Command as DelegateCommand).InvalidateCanExecute();
             (this.ribbonExportToPDFButton.Command as DelegateCommand).InvalidateCanExecute();
+            (this.ribbonExportToTextButton.Command as DelegateCommand).InvalidateCanExecute();
 
             (this.ribbonHelpThemeLightMode.Command as DelegateCommand).InvalidateCanExecute();
             (this.ribbonHelpThemeDarkMode.Command as DelegateCommand).InvalidateCanExecute();
