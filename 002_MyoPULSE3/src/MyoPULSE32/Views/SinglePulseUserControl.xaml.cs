@@ -45,6 +45,7 @@ namespace MyoPULSE32.Views {
                 foreach(var x in lck.Instance.GraphModel.PeriodicUpdateStimulatorInfo.Channels.Take(lck.Instance.NumberOfChannels)) {
                     c++;
                     SinglePulseViewModel.ChannelsModel channel = new SinglePulseViewModel.ChannelsModel { Active = false, Channel = c, Name = $"Channel {c}", Enabled = x.OutputSwitch && x.Status < OBRAZO.DataModels.StimulatorStatus.NONE };
+                    channel.PropertyChanged += Dc_PropertyChanged;
                     dc.Channels.Add(channel);
                 }
                 lck.Instance.GraphModel.PropertyChanged += GraphModel_PropertyChanged;
