@@ -33,11 +33,17 @@ namespace Telerik.Windows.Controls
             set { Title = value?.ToString(); }
         }
 
+        /// <summary>Registered on RadWindow so that XAML's SizeToContent="True" finds this bool, not Window's enum.</summary>
+        public static new readonly DependencyProperty SizeToContentProperty =
+            DependencyProperty.Register(nameof(SizeToContent), typeof(bool), typeof(RadWindow),
+                new PropertyMetadata(false, (d, e) => ((Window)d).SizeToContent = (bool)e.NewValue
+                    ? System.Windows.SizeToContent.WidthAndHeight : System.Windows.SizeToContent.Manual));
+
         /// <summary>True sizes the window to its content in both directions.</summary>
         public new bool SizeToContent
         {
-            get { return base.SizeToContent == System.Windows.SizeToContent.WidthAndHeight; }
-            set { base.SizeToContent = value ? System.Windows.SizeToContent.WidthAndHeight : System.Windows.SizeToContent.Manual; }
+            get { return (bool)GetValue(SizeToContentProperty); }
+            set { SetValue(SizeToContentProperty, value); }
         }
 
         public new event EventHandler<WindowClosedEventArgs> Closed;

@@ -108,9 +108,9 @@ namespace MyoPULSE3
         }
 
         /// <summary>
-        /// True while a channel is paused or gives single, continuous or train pulses.
+        /// True while a channel gives single, continuous or train pulses; a paused channel is not in run.
         /// </summary>
-        public bool AnyStartedChannels => PeriodicUpdateStimulatorInfo.Channels.Any(c => c.Status >= StimulatorStatus.STATUS_PAUSE && c.Status <= StimulatorStatus.STATUS_TRAIN);
+        public bool AnyStartedChannels => PeriodicUpdateStimulatorInfo.Channels.Any(c => c.Status >= StimulatorStatus.STATUS_SINGLE && c.Status <= StimulatorStatus.STATUS_TRAIN);
 
         ProtocolChecksum Checksum => _checksum ??= new ProtocolChecksum();
 
@@ -219,6 +219,7 @@ namespace MyoPULSE3
                 channel.ClickedEvent += OnChannelClicked;
                 DeviceChannelsViewModel.Channels.Add(channel);
             }
+            DeviceChannelsInfoViewModel.Update(PeriodicUpdateStimulatorInfo);
             UpdateDeviceChannels();
             OnNotifyPropertyChanged("NumberOfChannels");
         }
