@@ -225,6 +225,7 @@ namespace MyoPULSE3
 
         public void SetActiveRibbonGroup()
             {
+            this.ribbonHome.IsSelected = true;
             }
 
         #region Wire up on 'Graf' button click
@@ -780,6 +781,7 @@ namespace MyoPULSE3
                 scpm.Header = "New protocol";
                 scpm.Content = current;
                 this.mainview.GraphRadPaneGroup.Items.Add(scpm);
+                scpm.IsSelected = true;
                 }
 
             if (current != null)

@@ -36,7 +36,7 @@ namespace ProtocolDiagram
             }
         }
 
-        public bool CanDeleteNode
+        public bool CanDeleteGroup
         {
             get
             {

@@ -246,7 +246,7 @@ namespace ProtocolDiagram   {
             ChannelData2 channelData = new ChannelData2();
             channelData.Channel = 0;
             channelData.Enabled = true;
-            channelData.Info = new StimulatorInfo() { PulseType = this.diagrammodel.Protocol.Protocols[0].Info.PulseType, Status = StimulatorStatus.STATUS_NOPULSE };
+            channelData.Info = new StimulatorInfo() { PulseType = ProtocolDiagram.PulseTypeValue, Status = StimulatorStatus.STATUS_NOPULSE };
             channelData.Train = new PulseTrain();
             channelData.MasterTrigger = 0;
             channelData.PulseGroupCount = (byte)pulsegroups.Count;

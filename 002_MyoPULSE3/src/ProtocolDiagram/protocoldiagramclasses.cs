@@ -32,11 +32,11 @@ namespace ProtocolDiagram
         {
             get
             {
-                return Settings.CanDeleteNode;
+                return Settings.CanDeleteGroup;
             }
             set
             {
-                Settings.CanDeleteNode = value;
+                Settings.CanDeleteGroup = value;
             }
         }
 

@@ -229,8 +229,29 @@ namespace MyoPULSE32.Graph
             }
         }
 
+        /// <summary>
+        /// Voltage scale: a short tick at the left edge every 10 V from the centre line up to
+        /// maxVoltage, above it for positive pulses and below it for negative ones.
+        /// </summary>
         public void DrawTicks(double yCenter, double height, double width, double vScale, PulseShape shape, double maxVoltage, Color pen)
         {
+            const double tickLength = 5.0;
+            double oldX = duh.X;
+            double oldY = duh.Y;
+            for (double v = 0; v <= maxVoltage; v += 10.0)
+            {
+                if (shape != PulseShape.NegativeMonopolar)
+                {
+                    duh.MoveTo(fXStart, yCenter - v * vScale);
+                    duh.LineTo(fXStart + tickLength, yCenter - v * vScale, pen);
+                }
+                if (shape != PulseShape.PositiveMonopolar)
+                {
+                    duh.MoveTo(fXStart, yCenter + v * vScale);
+                    duh.LineTo(fXStart + tickLength, yCenter + v * vScale, pen);
+                }
+            }
+            duh.MoveTo(oldX, oldY);
         }
 
         public void DrawText(string text, double x, double y, Brush foreground, Typeface font, double fontSize)
