@@ -48,8 +48,8 @@ namespace MyoPULSE32.Graph
                         Y = (float)y
                     };
 
-                    System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.ColorTranslator.FromHtml($"{Telerik.Windows.Controls.Windows11Palette.Palette.PrimaryForegroundColor}"));
-                    System.Drawing.Font ft = new System.Drawing.Font("Verdana", (int)fontsize);
+                    using System.Drawing.SolidBrush brush = new System.Drawing.SolidBrush(System.Drawing.ColorTranslator.FromHtml($"{Telerik.Windows.Controls.Windows11Palette.Palette.PrimaryForegroundColor}"));
+                    using System.Drawing.Font ft = new System.Drawing.Font("Verdana", (int)fontsize);
                     gfx.DrawString(text, ft, brush, point);
                 }
 

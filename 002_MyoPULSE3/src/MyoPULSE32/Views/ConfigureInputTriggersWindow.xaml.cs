@@ -1,9 +1,9 @@
 /*
  * Lets the user view and edit which of eight digital input triggers are enabled. On load, the
  * current settings for inputs 0 to 7 are fetched asynchronously and copied into the view model,
- * with IsBusy set during the fetch. OK sends all eight values back and closes the window, and
- * Cancel just closes it. The CS8-specific parts are visible only when the constructor receives
- * true.
+ * with IsBusy set during the fetch. OK sends all eight values back and closes the window once
+ * the stimulator took them, and Cancel just closes it. The CS8-specific parts are visible only
+ * when the constructor receives true.
  */
 using BusyIndicator;
 using MyoPULSE32.ViewModels;
@@ -47,20 +47,21 @@ namespace MyoPULSE32.Views {
             dc.IsBusy = false;
         }
 
-        async Task SetDigitalInputTriggers(ConfigureInputTriggersViewModel dc) {
+        async Task<bool> SetDigitalInputTriggers(ConfigureInputTriggersViewModel dc) {
             dc.IsBusy = true;
             // Arguments go in input order one to eight, matching the positions read in GetData.
-            await MyoPULSE3.SharedConfig.SetDigitalInputTriggersAsync(dc.MasterTrigger1, dc.InputTrigger2,
+            bool ok = await MyoPULSE3.SharedConfig.SetDigitalInputTriggersAsync(dc.MasterTrigger1, dc.InputTrigger2,
                     dc.InputTrigger3, dc.InputTrigger4, dc.MasterTrigger5, dc.InputTrigger6, dc.InputTrigger7, dc.InputTrigger8);
             dc.IsBusy = false;
+            return ok;
         }
 
         void ConfigureInputTriggersWindow_Loaded(object sender, RoutedEventArgs e) {
             GetData(DataContext as ConfigureInputTriggersViewModel);
         }
-        void OkBtnClicked(object o) {
-            SetDigitalInputTriggers(DataContext as ConfigureInputTriggersViewModel);
-            Close();
+        async void OkBtnClicked(object o) {
+            if (await SetDigitalInputTriggers(DataContext as ConfigureInputTriggersViewModel))
+                Close();
         }
     }
 }
