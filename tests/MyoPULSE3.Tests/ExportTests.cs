@@ -35,7 +35,7 @@ namespace MyoPULSE3.Tests
             string[] lines = File.ReadAllLines(file);
             File.Delete(file);
             foreach (string line in new[] { "Stimulator Protocol", "Channel 1", "Channel 2", "Type:\tTrain Pulse", "Type:\tContinous Pulse",
-                "Total time:\t01:07", "Total time:\t02:16", "Group 2", "Pulse _voltage:\t12.5 V", "Pulse width:\t100.0 ms",
+                "Total time:\t01:07", "Total time:\t02:16", "Group 2", "Pulse voltage:\t12.5 V", "Pulse width:\t100.0 ms",
                 "Pulse frequency:\t1.0 Hz", "Pulse count in each train:\t10", "Pulse train(s) in group:\t3", "Calculated time:\t01:07",
                 "Pause before start of next group:\t1000 ms", "Start channel manually" })
                 Assert.Contains(line, lines);

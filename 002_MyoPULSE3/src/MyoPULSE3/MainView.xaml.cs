@@ -49,6 +49,7 @@ namespace MyoPULSE3
         {
             InitializeComponent();
             Loaded += MainView_Loaded;
+            Unloaded += MainView_Unloaded;
         }
 
         StimulatorDeviceProtocol shapes = new StimulatorDeviceProtocol();
@@ -86,6 +87,17 @@ namespace MyoPULSE3
                 });
             });
         }
+        /// <summary>
+        /// Removes the handlers that MainView_Loaded adds, so a view loaded again subscribes once.
+        /// </summary>
+        private void MainView_Unloaded(object sender, RoutedEventArgs e)
+        {
+            using (SharedConfigLock lockv = new SharedConfigLock())
+            {
+                lockv.Instance.GraphModel.PropertyChanged -= Gm_PropertyChanged;
+                lockv.Instance.PropertyChanged -= Gm_PropertyChanged;
+            }
+        }
         private void GraphRadPane_Loaded(object sender, RoutedEventArgs e)
         {
             GraphRadPane.Activated += GraphRadPane_Activated;
@@ -108,10 +120,15 @@ namespace MyoPULSE3
         /// no device is connected.
         /// </summary>
         private bool _isConnectedSharedConfig = true;
+        /// <summary>
+        /// True while a redraw for a skipped change is waiting.
+        /// </summary>
+        private bool _redrawScheduled = false;
 		private void Gm_PropertyChanged(object? sender, PropertyChangedEventArgs? e)
         {
 			// A connection change is handled before a busy change; if both flip in one call, the
-			// busy flip is applied on a later call because its cached value is left unchanged.
+			// busy flip is applied on a later call because its cached value is left unchanged. A
+			// restored connection shows the busy mask again while the cached state is busy.
 			bool isBusySharedConfig = SharedConfig.Instance().IsBusy;
 			bool AnyConnected = SharedConfig.Instance().AnyConnected;
 
@@ -119,8 +136,8 @@ namespace MyoPULSE3
             {
                 _Gm_PropertyChangedTime = DateTime.MinValue;
                 _isConnectedSharedConfig = AnyConnected;
-                overviewBusyIndicator.BusyContent = "No connection";
-                overviewBusyIndicator.IsBusy = !AnyConnected;
+                overviewBusyIndicator.BusyContent = AnyConnected ? "Please wait..." : "No connection";
+                overviewBusyIndicator.IsBusy = !AnyConnected || _isBusySharedConfig;
                 channelsBusyIndicator.BusyContent = overviewBusyIndicator.BusyContent;
                 channelsBusyIndicator.IsBusy = overviewBusyIndicator.IsBusy;
             }
@@ -134,8 +151,8 @@ namespace MyoPULSE3
                 channelsBusyIndicator.IsBusy = overviewBusyIndicator.IsBusy;
             }
             // With events at 0, 100 and 300 ms after a redraw, the 100 ms one is skipped and the
-            // 300 ms one redraws; a skipped change is drawn only when a later event passes this
-            // check.
+            // 300 ms one redraws; a skipped change also schedules one redraw 250 ms later, so the
+            // last change is drawn even when no later event comes.
             if ((DateTime.Now - _Gm_PropertyChangedTime).TotalMilliseconds > 250)
             {
                 if (this.GraphCanvas.Width != Double.NaN && this.GraphCanvas.ActualWidth != Double.NaN)
@@ -163,6 +180,19 @@ namespace MyoPULSE3
                 });
 
                 _Gm_PropertyChangedTime = DateTime.Now;
+            }
+            else if (!_redrawScheduled)
+            {
+                _redrawScheduled = true;
+                Task.Run(() =>
+                {
+                    Task.Delay(250).Wait();
+                    System.Windows.Application.Current.Dispatcher.Invoke(() =>
+                    {
+                        _redrawScheduled = false;
+                        Gm_PropertyChanged(null, null);
+                    });
+                });
             }
 
         }

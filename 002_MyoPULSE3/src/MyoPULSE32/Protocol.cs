@@ -121,7 +121,7 @@ namespace MyoPULSE32 {
                 _checksums[channel] = new CborObject();
                 obj = _checksums[channel] as CborObject;
             }
-            obj["checksum"] = _stimulatorChecksum[channel];
+            obj["checksum"] = checksum;
         }
 
         public void SetStimulatorChannelChecksum(int channel, int checksum) {
@@ -148,9 +148,9 @@ namespace MyoPULSE32 {
                     o["name"] = name;
                     rv = true;
                 }
-            } catch(Dahomey.Cbor.CborException) {
-                // On a CborException the whole entry is replaced by a fresh map holding both
-                // values, and the call reports a change.
+            } catch(Exception) {
+                // When the entry is missing or unreadable, it is replaced by a fresh map holding
+                // both values, and the call reports a change.
                 _checksums[channel] = new CborObject { { "checksum", checksum }, { "name", name } };
                 rv = true;
             }

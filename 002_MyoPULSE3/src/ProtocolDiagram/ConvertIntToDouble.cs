@@ -12,7 +12,7 @@ namespace ProtocolDiagram
         {
             try
             {
-                if (targetType == typeof(int) && value != null)
+                if (targetType == typeof(double) && value != null)
                     return (double)(int)value;
             }
             catch (InvalidCastException)

@@ -12,8 +12,8 @@ namespace ProtocolDiagram
         {
             try
             {
-                if (targetType == typeof(UInt64) && value != null)
-                    return (double) (long) value;
+                if (targetType == typeof(double) && value != null)
+                    return (double) (UInt64) value;
             }
             catch (InvalidCastException)
             {

@@ -147,7 +147,8 @@ namespace ProtocolDiagram
 
         public void DeleteGroup(PulseGroup2 group)
         {
-            channeldata.PulseGroup2.Remove(group);
+            if (channeldata.PulseGroup2.Remove(group))
+                channeldata.PulseGroupCount--;
             SetDirty(true);
         }
 

@@ -509,7 +509,7 @@ namespace ProtocolDiagram
             set
             {
                 _changing = true;
-                if (this._group != null)
+                if (this._group != null && value)
                 {
                     this._group.DigitalInputSelect = 0;
                 }
@@ -530,7 +530,7 @@ namespace ProtocolDiagram
             set
             {
                 _changing = true;
-                if (this._group != null)
+                if (this._group != null && value)
                 {
                     this._group.DigitalInputSelect = 1;
                 }
@@ -551,7 +551,7 @@ namespace ProtocolDiagram
             set
             {
                 _changing = true;
-                if (this._group != null)
+                if (this._group != null && value)
                 {
                     this._group.DigitalInputSelect = 16;
                 }
@@ -589,7 +589,7 @@ namespace ProtocolDiagram
             }
             set
             {
-                if (this._group != null)
+                if (this._group != null && value)
                 {
                     this._group.DigitalOutputSelect = 0;
                 }
@@ -625,7 +625,7 @@ namespace ProtocolDiagram
             }
             set
             {
-                if (this._group != null)
+                if (this._group != null && value)
                 {
                     this._group.DigitalOutputSelect = 1;
                 }
@@ -643,7 +643,7 @@ namespace ProtocolDiagram
             }
             set
             {
-                if (this._group != null)
+                if (this._group != null && value)
                 {
                     this._group.DigitalOutputSelect = 16;
                 }

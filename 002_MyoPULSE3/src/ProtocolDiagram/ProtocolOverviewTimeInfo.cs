@@ -83,7 +83,7 @@ namespace ProtocolDiagram
             }
             else if (value < 60 * 1000)
             {
-                tstr = String.Format("{0}.{1}", value / 1000, value % 1000);
+                tstr = String.Format("{0}.{1:D3}", value / 1000, value % 1000);
             }
             else if (value < 60 * 60 * 1000)
             {
@@ -91,7 +91,7 @@ namespace ProtocolDiagram
                 UInt64 seconds = (value / 1000) % 60;
                 UInt64 ms =  (value) % 1000;
 
-                tstr = String.Format("{0}:{1}.{2}", minutes, seconds, ms);
+                tstr = String.Format("{0}:{1:D2}.{2:D3}", minutes, seconds, ms);
             }
             else
             {
@@ -101,7 +101,7 @@ namespace ProtocolDiagram
                 UInt64 seconds = ((v % 3600) % 60);
                 UInt64 ms = (value) % 1000;
 
-                tstr = String.Format("{0}:{1}:{2}.{3}", hours, minutes, seconds, ms);
+                tstr = String.Format("{0}:{1:D2}:{2:D2}.{3:D3}", hours, minutes, seconds, ms);
             }
 
             Add(tstr, x, y);

@@ -289,13 +289,13 @@ namespace MyoPULSE3.Graph
                 for (double x = this.Area.x + gridSize; x < startx; x += gridSize)
                 {
                     MoveTo(x, this.Area.y);
-                    LineTo(x, this.Area.y + this.Area.h, brush, 2);
+                    LineTo(x, this.Area.y + this.Area.h, p.Brush, 2);
                 }
                 double starty = this.Area.y + this.Area.h;
                 for (double y = this.Area.y + gridSize; y < starty; y += gridSize)
                 {
                     MoveTo(this.Area.x, y);
-                    LineTo(this.Area.x + this.Area.w, y, brush, 2);
+                    LineTo(this.Area.x + this.Area.w, y, p.Brush, 2);
                 }
             }
         }

@@ -156,6 +156,7 @@ namespace MyoPULSE3.Graph
                     w = width,
                     h = num
                 };
+                pdu.DrawingCanvas = canvas;
                 if (stimulatorChannelInfo2.PulseType == StimulatorPulseType.ContinousPulse)
                 {
                     DrawContinousPulse(pdu, index, 0.0, num2, width, num, flag, Brushes.Black, 1.0);
@@ -190,9 +191,9 @@ namespace MyoPULSE3.Graph
             };
             if (pauseEndTime > 0 && pauseEndTime > runningElapsedTime)
             {
-                _graphModel.GetPulseGroup(channel, (int)Math.Max(0uL, currentIndex - 1));
+                _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)currentIndex - 1));
                 double num = currentElapsedTime - runningElapsedTime;
-                double num2 = currentIndex - runningCurrentGroup;
+                double num2 = currentElapsedTime - runningCurrentGroup;
                 double num3 = width - x * 2.0;
                 double h = height;
                 double num4 = (num2 - num) / num2 * num3;
@@ -239,7 +240,7 @@ namespace MyoPULSE3.Graph
                             double num15 = pulseTrain2.TrainTime * num7;
                             if (pulseGroup2.Shape == 0)
                             {
-                                pdu.FillSolidRect((double)num8, yStart + (num12 + 0.5), num15, 2.0 * num12 + 0.5, Brushes.Black);
+                                pdu.FillSolidRect((double)num8, yStart + (num12 + 0.5), num15, 0.0 - (2.0 * num12 + 0.5), Brushes.Black);
                             }
                             else if (pulseGroup2.Shape == 2)
                             {
@@ -326,7 +327,7 @@ namespace MyoPULSE3.Graph
             ulong pauseEndTime = _graphModel.IsCurrentTimePauseBetweenGroups(channel, runningElapsedTime);
             if (pauseEndTime > 0 && pauseEndTime > runningElapsedTime)
             {
-                _graphModel.GetPulseGroup(channel, (int)Math.Max(0uL, runningCurrentGroup - 1));
+                _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)runningCurrentGroup - 1));
                 double num = currentElapsedTime - runningElapsedTime;
                 double num2 = currentElapsedTime - currentIndex;
                 double num3 = w - x * 2.0;
@@ -583,7 +584,7 @@ namespace MyoPULSE3.Graph
                     num7++;
                 }
                 while (num7 < num6);
-                OBRAZO.DataModels.Session.PulseGroupData pulseGroup2 = _graphModel.GetPulseGroup(channel, (int)currentIndex - 1);
+                OBRAZO.DataModels.Session.PulseGroupData pulseGroup2 = _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)currentIndex - 1));
                 int num8 = (pulseGroup2.Shape == 0) ? 180 : 90;
                 int num9 = 80;
                 if (voltageScale && pulseTrain.Voltage < 75.0)

@@ -234,9 +234,9 @@ namespace MyoPULSE3.Graph
 
                 if (isPauseBetweenGroups > 0 && startOfGroup > runningTime)
                 {
-                    PulseGroupData lastGroup = GraphModel.GetPulseGroup(channel, (int)Math.Max(0, runningGroup - 1));
+                    PulseGroupData lastGroup = GraphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)runningGroup - 1));
                     double runningGroups = countdownPulseCount - runningTime;
-                    double count = runningGroup - countdownGroupCount;
+                    double count = countdownPulseCount - countdownGroupCount;
                     double xRunning = width - left * 2;
                     double yRunning = height;
                     double posX = (count - runningGroups) / count * xRunning;

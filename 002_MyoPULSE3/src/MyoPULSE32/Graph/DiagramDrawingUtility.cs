@@ -32,12 +32,24 @@ namespace MyoPULSE32.Graph
 
         public void FillSolidRect(double x, double y, double w, double h, Color color)
         {
+            // A negative height draws upwards from y.
+            if (h < 0)
+            {
+                y += h;
+                h = -h;
+            }
             if (HasClipArea())
             {
                 if (x < _clipArea.X1)
+                {
+                    w -= _clipArea.X1 - x;
                     x = _clipArea.X1;
+                }
                 if (y < _clipArea.Y1)
+                {
+                    h -= _clipArea.Y1 - y;
                     y = _clipArea.Y1;
+                }
                 if (x + w > _clipArea.X2)
                     w = (_clipArea.X2 - x);
                 if (y + h > _clipArea.Y2)
@@ -83,15 +95,25 @@ namespace MyoPULSE32.Graph
                     return;
                 if (y0 > _clipArea.Y2)
                     return;
+                if (x0 + w < _clipArea.X1)
+                    return;
+                if (y0 + h < _clipArea.Y1)
+                    return;
 
                 if (x0 < _clipArea.X1)
+                {
+                    w -= _clipArea.X1 - x0;
                     x0 = _clipArea.X1;
+                }
 
                 if (x0 + w > _clipArea.X2)
                     w = (_clipArea.X2 - x0);
 
                 if (y0 < _clipArea.Y1)
+                {
+                    h -= _clipArea.Y1 - y0;
                     y0 = _clipArea.Y1;
+                }
 
                 if (y0 + h > _clipArea.Y2)
                     h = (_clipArea.Y2 - y0);

@@ -176,7 +176,7 @@ namespace MyoPULSE32.ProtocolExport
                         var td2a = tr2a.Cells.AddTableCell();
                         td2a.PreferredWidth = 240;
                         p4 = td2a.Blocks.AddBlock();
-                        p4.InsertText("Pulse _voltage:");
+                        p4.InsertText("Pulse voltage:");
                         p4 = tr2a.Cells.AddTableCell().Blocks.AddBlock();
                         p4.InsertText($"{pulseGroup2.SimplePulseVoltage:N1} V");
 

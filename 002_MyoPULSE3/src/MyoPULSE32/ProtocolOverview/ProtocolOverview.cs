@@ -78,7 +78,7 @@ namespace MyoPULSE32.ProtocolOverview
             {
                 _channeldata = value;
                 _channeldata.CollectionChanged += _channeldata_CollectionChanged;
-                OnNotifyPropertyChanged(nameof(ChannelDataModel));
+                OnNotifyPropertyChanged(nameof(ChannelItems));
             }
         }
 

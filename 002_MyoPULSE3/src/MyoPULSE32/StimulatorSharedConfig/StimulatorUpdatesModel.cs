@@ -33,10 +33,7 @@ namespace MyoPULSE32.StimulatorSharedConfig
         }
         public void UpdateValues(OBRAZO.DeserializePeriodicUpdates dpu)
         {
-            if (dpu.DeviceInfo is not null)
-            {
-                UpdateAnyDeviceConnected(true);
-            }
+            UpdateAnyDeviceConnected(dpu.DeviceInfo is not null);
 
         }
     }

@@ -24,6 +24,7 @@ namespace MyoPULSE32.Views {
     public partial class SinglePulseUserControl : UserControl {
         public SinglePulseUserControl() {
             Loaded += SinglePulseUserControl_Loaded;
+            Unloaded += SinglePulseUserControl_Unloaded;
             InitializeComponent();
         }
         /// <summary>
@@ -54,15 +55,24 @@ namespace MyoPULSE32.Views {
             buttonSendSinglePulse.Command = new DelegateCommand(SendPulseCommand_Clicked, SendPulseCommand_CanClick);
         }
 
+        /// <summary>
+        /// Stops listening to the shared graph model; a later load listens again.
+        /// </summary>
+        void SinglePulseUserControl_Unloaded(object sender, RoutedEventArgs e) {
+            using(var lck = new MyoPULSE3.SharedConfigLock()) {
+                lck.Instance.GraphModel.PropertyChanged -= GraphModel_PropertyChanged;
+            }
+        }
+
         void GraphModel_PropertyChanged(object sender, PropertyChangedEventArgs e) {
             (buttonSendSinglePulse.Command as DelegateCommand).InvalidateCanExecute();
             if(e.PropertyName == "PeriodicUpdateStimulatorInfo") {
                 using(var lck = new MyoPULSE3.SharedConfigLock()) {
                     SinglePulseViewModel dc = DataContext as SinglePulseViewModel;
                     int c = 0;
-                    // Walks the channels in the same order and count as at load, so position c
-                    // matches the entry created then.
-                    foreach(var x in lck.Instance.GraphModel.PeriodicUpdateStimulatorInfo.Channels.Take(lck.Instance.NumberOfChannels)) {
+                    // Walks the channels in the same order as at load and no further than the
+                    // entries created then, so position c matches the entry created then.
+                    foreach(var x in lck.Instance.GraphModel.PeriodicUpdateStimulatorInfo.Channels.Take(dc.Channels.Count)) {
                         bool en = x.OutputSwitch && x.Status < OBRAZO.DataModels.StimulatorStatus.NONE;
                         // Writes only when the value differs, avoiding needless change
                         // notifications.

@@ -78,12 +78,12 @@ namespace OBRAZO.Graphics {
                 // 100.
                 for (double x = Area.x + Area.w, ticks = Area.x + gridSize; ticks < x; ticks += gridSize) {
                     MoveTo(ticks, Area.y);
-                    LineTo(ticks, Area.y + Area.h, brush, 2, zindex);
+                    LineTo(ticks, Area.y + Area.h, pen.Brush, 2, zindex);
                 }
 
                 for (double y = Area.y + Area.h, ticks = Area.y + gridSize; ticks < y; ticks += gridSize) {
                     MoveTo(Area.x, ticks);
-                    LineTo(Area.x + Area.w, ticks, brush, 2, zindex);
+                    LineTo(Area.x + Area.w, ticks, pen.Brush, 2, zindex);
                 }
             }
         }
@@ -127,9 +127,13 @@ namespace OBRAZO.Graphics {
 
         /// <summary>
         /// Stroke and fill use the same brush, and placement comes from the Canvas Left and Top
-        /// attached properties.
+        /// attached properties. A negative height draws upwards from y.
         /// </summary>
         public void FillSolidRect(double x, double y, double w, double h, Brush brush, int zindex = 1) {
+            if (h < 0) {
+                y += h;
+                h = -h;
+            }
             var r = new Rectangle
             {
                 Stroke = brush,
