@@ -30,7 +30,7 @@ namespace MyoPULSE3.Graph
                 new NumberSubstitution(),
                 1);
 
-            return new Size((double)formattedText.Width, (double)formattedText.Height);
+            return new Size(formattedText.Width, formattedText.Height);
         }
 
         private Canvas _canvas;
@@ -62,39 +62,37 @@ namespace MyoPULSE3.Graph
         {
             int channels = _graphModel.NumberOfChannels;
             canvas.Children.Clear();
-            Rect b = rect;
             if (channels < 1 || channels > OBRAZO.Constants.STIMULATOR_CHANNELS)
             {
                 return;
             }
 
             int nRunning = channels;
-            bool flag = false;
+            bool voltageScale = false;
             using (SharedConfigLock sharedConfigLock = new SharedConfigLock())
             {
-                _ = sharedConfigLock.Instance.ShowChannelView;
-                flag = sharedConfigLock.Instance.ZoomVoltageScale;
+                voltageScale = sharedConfigLock.Instance.ZoomVoltageScale;
             }
             bool[] runningCh = new bool[channels];
-            bool nRunning2 = false;
-            int idx = 0;
+            bool anyRunning = false;
+            int redrawDelay = 0;
             for (int index = 0; index < channels; index++)
             {
                 if (_graphModel.GetStimulatorChannelInfo(index).Status > StimulatorStatus.STATUS_NOPULSE)
                 {
-                    idx = 0;
-                    nRunning2 = true;
+                    redrawDelay = 0;
+                    anyRunning = true;
                     break;
                 }
             }
-            if (!nRunning2 && idx < 5)
+            if (!anyRunning && redrawDelay < 5)
             {
-                idx++;
+                redrawDelay++;
             }
             for (int index = 0; index < channels; index++)
             {
                 OBRAZO.DataModels.StimulatorInfo stimulatorChannelInfo = _graphModel.GetStimulatorChannelInfo(index);
-                if (stimulatorChannelInfo.Status > StimulatorStatus.STATUS_NOPULSE || !nRunning2)
+                if (stimulatorChannelInfo.Status > StimulatorStatus.STATUS_NOPULSE || !anyRunning)
                 {
                     if (stimulatorChannelInfo.PulseType > StimulatorPulseType.SinglePulse)
                     {
@@ -126,9 +124,9 @@ namespace MyoPULSE3.Graph
                 Foreground = Brushes.Black,
                 FontSize = 10.0
             };
-            double height2 = MeasureString("Channel 8", textBlock).Height;
-            double num = (b.h - (double)nRunning * (10.0 + height2 + 10.0)) / (double)nRunning;
-            double num2 = 10.0;
+            double labelHeight = MeasureString("Channel 8", textBlock).Height;
+            double channelHeight = (rect.h - nRunning * (HEADER_SPACE + labelHeight + HEADER_SPACE)) / nRunning;
+            double yTop = HEADER_SPACE;
             for (int index = 0; index < channels; index++)
             {
                 textBlock = new TextBlock
@@ -139,33 +137,33 @@ namespace MyoPULSE3.Graph
                 };
                 textBlock.Foreground = Brushes.Black;
                 Canvas.SetLeft(textBlock, 0.0);
-                Canvas.SetTop(textBlock, num2);
+                Canvas.SetTop(textBlock, yTop);
                 canvas.Children.Add(textBlock);
-                num2 += height2 + 10.0;
+                yTop += labelHeight + HEADER_SPACE;
                 OBRAZO.DataModels.StimulatorInfo stimulatorChannelInfo2 = _graphModel.GetStimulatorChannelInfo(index);
                 if (!runningCh[index])
                 {
                     continue;
                 }
-                double width = b.w - 20.0;
+                double width = rect.w - 20.0;
                 PulseDrawingUtility pdu = new PulseDrawingUtility();
                 pdu.Area = new Rect
                 {
                     x = 0.0,
-                    y = num2,
+                    y = yTop,
                     w = width,
-                    h = num
+                    h = channelHeight
                 };
                 pdu.DrawingCanvas = canvas;
                 if (stimulatorChannelInfo2.PulseType == StimulatorPulseType.ContinousPulse)
                 {
-                    DrawContinousPulse(pdu, index, 0.0, num2, width, num, flag, Brushes.Black, 1.0);
+                    DrawContinousPulse(pdu, index, 0.0, yTop, width, channelHeight, voltageScale, Brushes.Black, 1.0);
                 }
                 else if (stimulatorChannelInfo2.PulseType == StimulatorPulseType.TrainPulse)
                 {
-                    DrawCompleteTrainPulse(index, 0.0, num2, width, num, flag);
+                    DrawCompleteTrainPulse(index, 0.0, yTop, width, channelHeight, voltageScale);
                 }
-                num2 += num + 10.0;
+                yTop += channelHeight + HEADER_SPACE;
             }
         }
 
@@ -192,108 +190,107 @@ namespace MyoPULSE3.Graph
             if (pauseEndTime > 0 && pauseEndTime > runningElapsedTime)
             {
                 _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)currentIndex - 1));
-                double num = currentElapsedTime - runningElapsedTime;
-                double num2 = currentElapsedTime - runningCurrentGroup;
-                double num3 = width - x * 2.0;
-                double h = height;
-                double num4 = (num2 - num) / num2 * num3;
-                pdu.FillSolidRect(x, y, num3, h, pdu.CreateBrushFromRGB(240, 240, 240));
-                pdu.MoveTo(x + num4, y);
-                pdu.DashedLine(x + num4, y + height, Brushes.Black, 2.0);
+                double remaining = currentElapsedTime - runningElapsedTime;
+                double pauseLength = currentElapsedTime - runningCurrentGroup;
+                double pauseWidth = width - x * 2.0;
+                double posX = (pauseLength - remaining) / pauseLength * pauseWidth;
+                pdu.FillSolidRect(x, y, pauseWidth, height, pdu.CreateBrushFromRGB(240, 240, 240));
+                pdu.MoveTo(x + posX, y);
+                pdu.DashedLine(x + posX, y + height, Brushes.Black, 2.0);
             }
             else
             {
-                OBRAZO.DataModels.Session.PulseGroupData pulseGroup = _graphModel.GetPulseGroup(channel, (int)currentIndex);
-                int num5 = (pulseGroup.Shape == 0) ? 180 : 90;
-                int num6 = 80;
+                OBRAZO.DataModels.Session.PulseGroupData group = _graphModel.GetPulseGroup(channel, (int)currentIndex);
+                int yHeight = (group.Shape == (int)PulseShape.Bipolar) ? 180 : 90;
+                int yVoltage = 80;
                 int trainCount = _graphModel.GetTrainCount(channel, groupCount - 1);
-                OBRAZO.DataModels.Session.PulseTrainData pulseTrain = _graphModel.GetPulseTrain(channel, groupCount - 1, trainCount - ((trainCount > 0) ? 1 : 0));
-                if (voltageScale && pulseTrain.Voltage < 75.0)
+                OBRAZO.DataModels.Session.PulseTrainData lastTrain = _graphModel.GetPulseTrain(channel, groupCount - 1, trainCount - ((trainCount > 0) ? 1 : 0));
+                if (voltageScale && lastTrain.Voltage < 75.0)
                 {
-                    num6 = (int)pulseTrain.Voltage + 1;
-                    while (num6 % 5 > 0)
+                    yVoltage = (int)lastTrain.Voltage + 1;
+                    while (yVoltage % 5 > 0)
                     {
-                        num6++;
+                        yVoltage++;
                     }
-                    num5 = ((pulseGroup.Shape == 0) ? (num6 * 2 + 10) : (num6 + 10));
+                    yHeight = ((group.Shape == (int)PulseShape.Bipolar) ? (yVoltage * 2 + 10) : (yVoltage + 10));
                 }
                 _windowSize = totalTime;
-                double num7 = (width - 4.0) / _windowSize;
-                int num8 = 0;
-                double num9 = 1.0;
+                double xStep = (width - RIGHT_BORDER) / _windowSize;
+                int left = 0;
+                double yStep = 1.0;
                 double yStart = y;
-                AdjustYStart(channel, height, ref yStart, (PulseShape)pulseGroup.Shape);
-                num9 = height / (double)num5;
+                AdjustYStart(channel, height, ref yStart, (PulseShape)group.Shape);
+                yStep = height / yHeight;
                 for (int i = 0; i < groupCount; i++)
                 {
-                    OBRAZO.DataModels.Session.PulseGroupData pulseGroup2 = _graphModel.GetPulseGroup(channel, i);
-                    for (int num10 = _graphModel.GetTrainCount(channel, i), j = 0; j < num10; j++)
+                    OBRAZO.DataModels.Session.PulseGroupData currentGroup = _graphModel.GetPulseGroup(channel, i);
+                    for (int groupTrainCount = _graphModel.GetTrainCount(channel, i), j = 0; j < groupTrainCount; j++)
                     {
-                        OBRAZO.DataModels.Session.PulseTrainData pulseTrain2 = _graphModel.GetPulseTrain(channel, i, j);
-                        double num11 = (double)num8;
-                        double num12 = pulseTrain2.Voltage * num9;
-                        double num13 = pulseTrain2.HighPulseTime * num7;
-                        double num14 = pulseTrain2.LowPulseTime * num7;
-                        pdu.MoveTo((double)num8, yStart);
-                        if (num13 < 0.5)
+                        OBRAZO.DataModels.Session.PulseTrainData train = _graphModel.GetPulseTrain(channel, i, j);
+                        double curLeft = left;
+                        double curH = train.Voltage * yStep;
+                        double curHPW = train.HighPulseTime * xStep;
+                        double curLPW = train.LowPulseTime * xStep;
+                        pdu.MoveTo(left, yStart);
+                        if (curHPW < 0.5)
                         {
-                            double num15 = pulseTrain2.TrainTime * num7;
-                            if (pulseGroup2.Shape == 0)
+                            double curTT = train.TrainTime * xStep;
+                            if (currentGroup.Shape == (int)PulseShape.Bipolar)
                             {
-                                pdu.FillSolidRect((double)num8, yStart + (num12 + 0.5), num15, 0.0 - (2.0 * num12 + 0.5), Brushes.Black);
+                                pdu.FillSolidRect(left, yStart + (curH + 0.5), curTT, -(2.0 * curH + 0.5), Brushes.Black);
                             }
-                            else if (pulseGroup2.Shape == 2)
+                            else if (currentGroup.Shape == (int)PulseShape.NegativeMonopolar)
                             {
-                                pdu.FillSolidRect((double)num8, yStart, num15, num12, Brushes.Black);
+                                pdu.FillSolidRect(left, yStart, curTT, curH, Brushes.Black);
                             }
-                            else if (pulseGroup2.Shape == 1)
+                            else if (currentGroup.Shape == (int)PulseShape.PositiveMonopolar)
                             {
-                                pdu.FillSolidRect((double)num8, yStart, num15, 0.0 - (num12 + 0.5), Brushes.Black);
+                                pdu.FillSolidRect(left, yStart, curTT, -(curH + 0.5), Brushes.Black);
                             }
-                            num11 += num15;
+                            curLeft += curTT;
                         }
                         else
                         {
-                            for (ulong num16 = 0uL; num16 < pulseTrain2.PulseCount; num16++)
+                            for (ulong k = 0uL; k < train.PulseCount; k++)
                             {
-                                bool isLast = num16 == pulseTrain2.PulseCount - 1;
-                                if (pulseGroup2.Shape == 2)
+                                bool isLast = k == train.PulseCount - 1;
+                                if (currentGroup.Shape == (int)PulseShape.NegativeMonopolar)
                                 {
-                                    DrawNegativePulse(pdu, ref num11, yStart, num13, num14, num12, isLast, Brushes.Black, 1.0);
+                                    DrawNegativePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                                 }
-                                else if (pulseGroup2.Shape == 1)
+                                else if (currentGroup.Shape == (int)PulseShape.PositiveMonopolar)
                                 {
-                                    DrawPositivePulse(pdu, ref num11, yStart, num13, num14, num12, isLast, Brushes.Black, 1.0);
+                                    DrawPositivePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                                 }
-                                else if (pulseGroup2.Shape == 0)
+                                else if (currentGroup.Shape == (int)PulseShape.Bipolar)
                                 {
-                                    if (num16 % 2 == 0)
+                                    if (k % 2 == 0)
                                     {
-                                        DrawPositivePulse(pdu, ref num11, yStart, num13, num14, num12, isLast, Brushes.Black, 1.0);
+                                        DrawPositivePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                                     }
                                     else
                                     {
-                                        DrawNegativePulse(pdu, ref num11, yStart, num13, num14, num12, isLast, Brushes.Black, 1.0);
+                                        DrawNegativePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                                     }
                                 }
                             }
                         }
-                        if (j < num10 - 1)
+                        if (j < groupTrainCount - 1)
                         {
-                            double num17 = pulseTrain2.PulseTrainPause * num7 + 0.5;
-                            pdu.FillSolidRect(num11 + 0.5, y, num17, height + 30.0, pdu.CreateBrushFromRGB(240, 240, 240));
-                            num11 += num17;
-                            pdu.LineTo(num11, yStart, Brushes.Black, 2.0);
+                            double curPTP = train.PulseTrainPause * xStep + 0.5;
+                            pdu.FillSolidRect(curLeft + 0.5, y, curPTP, height + 30.0, pdu.CreateBrushFromRGB(240, 240, 240));
+                            curLeft += curPTP;
+                            pdu.LineTo(curLeft, yStart, Brushes.Black, 2.0);
                         }
-                        num8 = (int)num11;
+                        left = (int)curLeft;
                     }
                     if (i >= groupCount - 1)
                     {
                         continue;
                     }
-                    double num18 = pulseGroup2.PulseGroupPause * num7 + 0.5;
-                    pdu.FillSolidRect(num8, y, num18, height + 30.0, pdu.CreateBrushFromRGB(240, 240, 240));
-                    num8 += (int)num18;
+                    double curPGP = currentGroup.PulseGroupPause * xStep + 0.5;
+                    pdu.FillSolidRect(left, y, curPGP, height + 30.0, pdu.CreateBrushFromRGB(240, 240, 240));
+                    left += (int)curPGP;
                 }
             }
         }
@@ -328,14 +325,13 @@ namespace MyoPULSE3.Graph
             if (pauseEndTime > 0 && pauseEndTime > runningElapsedTime)
             {
                 _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)runningCurrentGroup - 1));
-                double num = currentElapsedTime - runningElapsedTime;
-                double num2 = currentElapsedTime - currentIndex;
-                double num3 = w - x * 2.0;
-                double h2 = h;
-                double num4 = (num2 - num) / num2 * num3;
-                pdu.FillSolidRect(x, y, num3, h2, Brushes.Gray);
-                pdu.MoveTo(x + num4, y);
-                pdu.LineTo(x + num4, y + h + 30.0, Brushes.Black, 1.0);
+                double remaining = currentElapsedTime - runningElapsedTime;
+                double pauseLength = currentElapsedTime - currentIndex;
+                double pauseWidth = w - x * 2.0;
+                double posX = (pauseLength - remaining) / pauseLength * pauseWidth;
+                pdu.FillSolidRect(x, y, pauseWidth, h, Brushes.Gray);
+                pdu.MoveTo(x + posX, y);
+                pdu.LineTo(x + posX, y + h + 30.0, Brushes.Black, 1.0);
                 return;
             }
             int groupCount = _graphModel.GetGroupCount(channel);
@@ -343,102 +339,102 @@ namespace MyoPULSE3.Graph
             {
                 return;
             }
-            OBRAZO.DataModels.Session.PulseGroupData pulseGroup = _graphModel.GetPulseGroup(channel, (int)runningCurrentGroup);
-            int num5 = (pulseGroup.Shape == 0) ? 180 : 90;
-            int num6 = 80;
+            OBRAZO.DataModels.Session.PulseGroupData group = _graphModel.GetPulseGroup(channel, (int)runningCurrentGroup);
+            int yHeight = (group.Shape == (int)PulseShape.Bipolar) ? 180 : 90;
+            int yVoltage = 80;
             int trainCount = _graphModel.GetTrainCount(channel, (int)runningCurrentGroup);
-            OBRAZO.DataModels.Session.PulseTrainData pulseTrain = _graphModel.GetPulseTrain(channel, (int)runningCurrentGroup, trainCount - ((trainCount > 0) ? 1 : 0));
-            if (voltageScale && pulseTrain.Voltage < 75.0)
+            OBRAZO.DataModels.Session.PulseTrainData lastTrain = _graphModel.GetPulseTrain(channel, (int)runningCurrentGroup, trainCount - ((trainCount > 0) ? 1 : 0));
+            if (voltageScale && lastTrain.Voltage < 75.0)
             {
-                num6 = (int)pulseTrain.Voltage + 1;
-                while (num6 % 5 > 0)
+                yVoltage = (int)lastTrain.Voltage + 1;
+                while (yVoltage % 5 > 0)
                 {
-                    num6++;
+                    yVoltage++;
                 }
-                num5 = ((pulseGroup.Shape == 0) ? (num6 * 2 + 10) : (num6 + 10));
+                yHeight = ((group.Shape == (int)PulseShape.Bipolar) ? (yVoltage * 2 + 10) : (yVoltage + 10));
             }
-            fWindowSize = (float)pulseGroup.GroupTime;
-            bool num7 = (int)runningCurrentGroup < groupCount - 1;
-            if (num7)
+            fWindowSize = group.GroupTime;
+            bool hasNextGroup = (int)runningCurrentGroup < groupCount - 1;
+            if (hasNextGroup)
             {
-                fWindowSize += (float)pulseGroup.PulseGroupPause;
+                fWindowSize += group.PulseGroupPause;
             }
-            double num8 = (w - 4.0) / (float)fWindowSize;
-            int trainCount2 = _graphModel.GetTrainCount(channel, (int)runningCurrentGroup);
-            int num9 = 0;
-            double num10 = 1.0;
+            double xStep = (w - RIGHT_BORDER) / fWindowSize;
+            int groupTrainCount = _graphModel.GetTrainCount(channel, (int)runningCurrentGroup);
+            int left = 0;
+            double yStep = 1.0;
             double yStart = y;
-            double num11 = (double)(_graphModel.StimulatorSession.TimerValues[channel] - pulseGroup.StartTime) * num8 + 0.5;
-            AdjustYStart(channel, h, ref yStart, (PulseShape)pulseGroup.Shape);
-            num10 = h / (double)num5;
-            for (int i = 0; i < trainCount2; i++)
+            double xPosition = (_graphModel.StimulatorSession.TimerValues[channel] - group.StartTime) * xStep + 0.5;
+            AdjustYStart(channel, h, ref yStart, (PulseShape)group.Shape);
+            yStep = h / yHeight;
+            for (int i = 0; i < groupTrainCount; i++)
             {
-                OBRAZO.DataModels.Session.PulseTrainData pulseTrain2 = _graphModel.GetPulseTrain(channel, (int)runningCurrentGroup, i);
-                double num12 = num9;
-                double num13 = pulseTrain2.Voltage * num10 + 0.5;
-                double num14 = pulseTrain2.HighPulseTime * num8;
-                double num15 = pulseTrain2.LowPulseTime * num8;
-                pdu.MoveTo(num12 + 0.5, yStart);
-                if (num14 < 0.5)
+                OBRAZO.DataModels.Session.PulseTrainData train = _graphModel.GetPulseTrain(channel, (int)runningCurrentGroup, i);
+                double curLeft = left;
+                double curH = train.Voltage * yStep + 0.5;
+                double curHPW = train.HighPulseTime * xStep;
+                double curLPW = train.LowPulseTime * xStep;
+                pdu.MoveTo(curLeft + 0.5, yStart);
+                if (curHPW < 0.5)
                 {
-                    double num16 = pulseTrain2.TrainTime * num8 + 0.5;
-                    switch ((PulseShape)pulseGroup.Shape)
+                    double curTT = train.TrainTime * xStep + 0.5;
+                    switch ((PulseShape)group.Shape)
                     {
                         case PulseShape.Bipolar:
-                            pdu.FillSolidRect(num12 + 0.5, num13 + 0.5, num16, 0.0 - (2.0 * num13 + 0.5), Brushes.Black);
+                            pdu.FillSolidRect(curLeft + 0.5, curH + 0.5, curTT, -(2.0 * curH + 0.5), Brushes.Black);
                             break;
                         case PulseShape.PositiveMonopolar:
-                            pdu.FillSolidRect(num12 + 0.5, num13 + 0.5, num16, 0.0 - (num13 + 0.5), Brushes.Black);
+                            pdu.FillSolidRect(curLeft + 0.5, curH + 0.5, curTT, -(curH + 0.5), Brushes.Black);
                             break;
                         case PulseShape.NegativeMonopolar:
-                            pdu.FillSolidRect(num12 + 0.5, num13 + 0.5, num16, num13, Brushes.Black);
+                            pdu.FillSolidRect(curLeft + 0.5, curH + 0.5, curTT, curH, Brushes.Black);
                             break;
                     }
-                    num12 += num16;
+                    curLeft += curTT;
                 }
                 else
                 {
-                    for (ulong num17 = 0uL; num17 < pulseTrain2.PulseCount; num17++)
+                    for (ulong k = 0uL; k < train.PulseCount; k++)
                     {
-                        bool isLast = num17 == pulseTrain2.PulseCount - 1;
-                        switch ((PulseShape)pulseGroup.Shape)
+                        bool isLast = k == train.PulseCount - 1;
+                        switch ((PulseShape)group.Shape)
                         {
                             case PulseShape.Bipolar:
-                                if (num17 % 2 == 0)
+                                if (k % 2 == 0)
                                 {
-                                    DrawPositivePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
+                                    DrawPositivePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                                 }
                                 else
                                 {
-                                    DrawNegativePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
+                                    DrawNegativePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                                 }
                                 break;
                             case PulseShape.PositiveMonopolar:
-                                DrawPositivePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
+                                DrawPositivePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                                 break;
                             case PulseShape.NegativeMonopolar:
-                                DrawNegativePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
+                                DrawNegativePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                                 break;
                         }
                     }
                 }
-                if (i < trainCount2 - 1)
+                if (i < groupTrainCount - 1)
                 {
-                    num12 += 1.0;
-                    double num18 = pulseTrain2.PulseTrainPause * num8 + 0.5;
-                    pdu.FillSolidRect(num12 + 0.5, y, num18, h + 30.0, Brushes.Gray);
-                    num12 += num18;
-                    pdu.LineTo(num12 + 0.5, yStart, Brushes.Black, 1.0);
+                    curLeft += 1.0;
+                    double curPTP = train.PulseTrainPause * xStep + 0.5;
+                    pdu.FillSolidRect(curLeft + 0.5, y, curPTP, h + 30.0, Brushes.Gray);
+                    curLeft += curPTP;
+                    pdu.LineTo(curLeft + 0.5, yStart, Brushes.Black, 1.0);
                 }
-                num9 = (int)(num12 + 0.5);
+                left = (int)(curLeft + 0.5);
             }
-            if (num7)
+            if (hasNextGroup)
             {
-                double num19 = pulseGroup.PulseGroupPause * num8 + 0.5;
-                pdu.FillSolidRect(num9 + 1, y, num19, h + 30.0, Brushes.Gray);
+                double curPGP = group.PulseGroupPause * xStep + 0.5;
+                pdu.FillSolidRect(left + 1, y, curPGP, h + 30.0, Brushes.Gray);
             }
-            pdu.MoveTo(num11, y);
-            pdu.LineTo(num11, y + h + 30.0, Brushes.Black, 1.0);
+            pdu.MoveTo(xPosition, y);
+            pdu.LineTo(xPosition, y + h + 30.0, Brushes.Black, 1.0);
         }
 
         private void DrawAllGroupTrainPulse(PulseDrawingUtility pdu, int channel, double xx, double yy, double ww, double hh, bool voltageSpace)
@@ -447,91 +443,89 @@ namespace MyoPULSE3.Graph
             {
                 return;
             }
-            double num = 0.0;
-            float num2 = _graphModel.CalculateTotalRunningTime(channel);
-            double num3 = yy + 9.0 + hh / 2.0 + 5.0;
-            double num4 = xx;
-            double num5 = ww / (double)num2;
-            double num6 = 0.0;
-            int num7 = 0;
-            int num8 = 0;
-            int num9 = 0;
-            int num10 = 0;
+            float running = _graphModel.CalculateTotalRunningTime(channel);
+            double yAxis = yy + 9.0 + hh / 2.0 + 5.0;
+            double xStart = xx;
+            double xStep = ww / running;
+            double runningSum = 0.0;
+            int groupIndex = 0;
+            int pulseCount = 0;
+            int trainCount = 0;
+            int repeatCount = 0;
             int pulseGroupCount = _graphModel.CompleteProtocol.Protocols[channel].PulseGroupCount;
-            num6 = num;
             ChannelData2 channelData = _graphModel.CompleteProtocol.Protocols[channel];
-            while (num6 < (double)num2 && num7 < pulseGroupCount)
+            while (runningSum < running && groupIndex < pulseGroupCount)
             {
-                PulseGroup2 obj = channelData.PulseGroup2[num7];
-                double num11 = Math.Min(20.0, Math.Max(10.0, Math.Ceiling((double)obj.SimplePulseVoltage)));
-                double num12 = (double)obj.SimpleHighPulseTime * num5;
-                double num13 = (double)obj.SimpleLowPulseTime * num5;
-                if (obj.NumberOfTrains == 0 || obj.NumberOfPulsesInTrain == 0)
+                PulseGroup2 group = channelData.PulseGroup2[groupIndex];
+                double voltage = Math.Min(20.0, Math.Max(10.0, Math.Ceiling(group.SimplePulseVoltage)));
+                double curHPW = group.SimpleHighPulseTime * xStep;
+                double curLPW = group.SimpleLowPulseTime * xStep;
+                if (group.NumberOfTrains == 0 || group.NumberOfPulsesInTrain == 0)
                 {
                     break;
                 }
-                pdu.MoveTo(num4, num3);
-                if (obj.SimplePulseShape == PulseShape.PositiveMonopolar || (num8 % 2 == 0 && obj.SimplePulseShape == PulseShape.Bipolar))
+                pdu.MoveTo(xStart, yAxis);
+                if (group.SimplePulseShape == PulseShape.PositiveMonopolar || (pulseCount % 2 == 0 && group.SimplePulseShape == PulseShape.Bipolar))
                 {
-                    pdu.LineTo(num4, num3 - num11, Brushes.Black, 1.0);
-                    num4 += num12;
-                    pdu.LineTo(num4, num3 - num11, Brushes.Black, 1.0);
-                    pdu.LineTo(num4, num3, Brushes.Black, 1.0);
-                    num6 += (double)obj.SimpleHighPulseTime;
+                    pdu.LineTo(xStart, yAxis - voltage, Brushes.Black, 1.0);
+                    xStart += curHPW;
+                    pdu.LineTo(xStart, yAxis - voltage, Brushes.Black, 1.0);
+                    pdu.LineTo(xStart, yAxis, Brushes.Black, 1.0);
+                    runningSum += group.SimpleHighPulseTime;
                 }
                 else
                 {
-                    pdu.LineTo(num4, num3 + num11, Brushes.Black, 1.0);
-                    num4 += num12;
-                    pdu.LineTo(num4, num3 + num11, Brushes.Black, 1.0);
-                    pdu.LineTo(num4, num3, Brushes.Black, 1.0);
-                    num6 += (double)obj.SimpleHighPulseTime;
+                    pdu.LineTo(xStart, yAxis + voltage, Brushes.Black, 1.0);
+                    xStart += curHPW;
+                    pdu.LineTo(xStart, yAxis + voltage, Brushes.Black, 1.0);
+                    pdu.LineTo(xStart, yAxis, Brushes.Black, 1.0);
+                    runningSum += group.SimpleHighPulseTime;
                 }
-                num8++;
-                if (num8 < obj.NumberOfPulsesInTrain)
+                pulseCount++;
+                if (pulseCount < group.NumberOfPulsesInTrain)
                 {
-                    num6 += (double)obj.SimpleLowPulseTime;
-                    num4 += num13;
-                    pdu.LineTo(num4, num3, Brushes.Black, 1.0);
+                    runningSum += group.SimpleLowPulseTime;
+                    xStart += curLPW;
+                    pdu.LineTo(xStart, yAxis, Brushes.Black, 1.0);
                     continue;
                 }
-                num8 = 0;
-                num9++;
-                if (obj.PulseTrainPause > 0)
+                pulseCount = 0;
+                trainCount++;
+                if (group.PulseTrainPause > 0)
                 {
-                    num4 += num5;
-                    double num14 = (double)obj.PulseTrainPause * num5;
-                    pdu.FillSolidRect(num4, num3 - 10.0, num14, 20.0, Brushes.Gray);
-                    num4 += num14;
-                    num6 += (double)obj.PulseTrainPause;
+                    xStart += xStep;
+                    double pauseBetweenTrains = group.PulseTrainPause * xStep;
+                    pdu.FillSolidRect(xStart, yAxis - 10.0, pauseBetweenTrains, 20.0, Brushes.Gray);
+                    xStart += pauseBetweenTrains;
+                    runningSum += group.PulseTrainPause;
                 }
-                if (num9 != obj.NumberOfTrains)
-                {
-                    continue;
-                }
-                num9 = 0;
-                num10++;
-                if (obj.PauseBetweenTrainGroups > 0)
-                {
-                    num4 += num5;
-                    double num15 = (double)obj.PauseBetweenTrainGroups * num5;
-                    num6 += (double)obj.PauseBetweenTrainGroups;
-                    pdu.FillSolidRect(num4, num3 - 10.0, num15, 20.0, Brushes.Gray);
-                    num4 += num15;
-                }
-                if (num10 != obj.RepeatGroupOfTrains)
+                if (trainCount != group.NumberOfTrains)
                 {
                     continue;
                 }
-                num10 = 0;
-                num7++;
-                if (obj.PauseBeforeStartOfNextGroup > 0)
+                trainCount = 0;
+                repeatCount++;
+                if (group.PauseBetweenTrainGroups > 0)
                 {
-                    num4 += num5;
-                    double num16 = (double)obj.PauseBeforeStartOfNextGroup * num5;
-                    pdu.FillSolidRect(num4, num3 - 10.0, num16, 20.0, Brushes.Gray);
-                    num4 += num16;
-                    num6 += (double)obj.PauseBeforeStartOfNextGroup;
+                    xStart += xStep;
+                    double pauseBetweenTrainGroups = group.PauseBetweenTrainGroups * xStep;
+                    runningSum += group.PauseBetweenTrainGroups;
+                    pdu.FillSolidRect(xStart, yAxis - 10.0, pauseBetweenTrainGroups, 20.0, Brushes.Gray);
+                    xStart += pauseBetweenTrainGroups;
+                }
+                if (repeatCount != group.RepeatGroupOfTrains)
+                {
+                    continue;
+                }
+                repeatCount = 0;
+                groupIndex++;
+                if (group.PauseBeforeStartOfNextGroup > 0)
+                {
+                    xStart += xStep;
+                    double startOfNextGroup = group.PauseBeforeStartOfNextGroup * xStep;
+                    pdu.FillSolidRect(xStart, yAxis - 10.0, startOfNextGroup, 20.0, Brushes.Gray);
+                    xStart += startOfNextGroup;
+                    runningSum += group.PauseBeforeStartOfNextGroup;
                 }
             }
         }
@@ -548,14 +542,13 @@ namespace MyoPULSE3.Graph
             ulong pauseEndTime = _graphModel.IsCurrentTimePauseBetweenGroups(channel, runningElapsedTime);
             if (pauseEndTime > 0 && pauseEndTime > runningElapsedTime)
             {
-                double num = currentElapsedTime - runningElapsedTime;
-                double num2 = currentElapsedTime - runningCurrentGroup;
-                double num3 = w - x * 2.0;
-                double h2 = h;
-                double num4 = (num2 - num) / num2 * num3;
-                pdu.FillSolidRect(x, y, num3, h2, Brushes.Gray);
-                pdu.MoveTo(x + num4, y);
-                pdu.LineTo(x + num4, y + h + 30.0, Brushes.Black, 1.0);
+                double remaining = currentElapsedTime - runningElapsedTime;
+                double pauseLength = currentElapsedTime - runningCurrentGroup;
+                double pauseWidth = w - x * 2.0;
+                double posX = (pauseLength - remaining) / pauseLength * pauseWidth;
+                pdu.FillSolidRect(x, y, pauseWidth, h, Brushes.Gray);
+                pdu.MoveTo(x + posX, y);
+                pdu.LineTo(x + posX, y + h + 30.0, Brushes.Black, 1.0);
             }
             else
             {
@@ -563,88 +556,88 @@ namespace MyoPULSE3.Graph
                 {
                     return;
                 }
-                OBRAZO.DataModels.Session.PulseGroupData pulseGroup = _graphModel.GetPulseGroup(channel, (int)currentIndex);
-                double num5 = _graphModel.StimulatorSession.TimerValues[channel] - pulseGroup.StartTime;
-                if (num5 < 0.0)
+                OBRAZO.DataModels.Session.PulseGroupData group = _graphModel.GetPulseGroup(channel, (int)currentIndex);
+                double elapsed = _graphModel.StimulatorSession.TimerValues[channel] - group.StartTime;
+                if (elapsed < 0.0)
                 {
                     return;
                 }
-                int num6 = _graphModel.GetTrainCount(channel, (int)currentIndex);
-                int num7 = 0;
-                OBRAZO.DataModels.Session.PulseTrainData pulseTrain = _graphModel.GetPulseTrain(channel, (int)currentIndex, num7);
+                int trainCount = _graphModel.GetTrainCount(channel, (int)currentIndex);
+                int trainIndex = 0;
+                OBRAZO.DataModels.Session.PulseTrainData currentTrain = _graphModel.GetPulseTrain(channel, (int)currentIndex, trainIndex);
                 do
                 {
-                    OBRAZO.DataModels.Session.PulseTrainData pulseTrain2 = _graphModel.GetPulseTrain(channel, (int)currentIndex, num7);
-                    if (num5 - (double)(int)pulseTrain2.TrainTime < 0.0)
+                    OBRAZO.DataModels.Session.PulseTrainData train = _graphModel.GetPulseTrain(channel, (int)currentIndex, trainIndex);
+                    if (elapsed - (int)train.TrainTime < 0.0)
                     {
-                        pulseTrain = pulseTrain2;
+                        currentTrain = train;
                         break;
                     }
-                    num5 -= pulseTrain2.TrainTime;
-                    num7++;
+                    elapsed -= train.TrainTime;
+                    trainIndex++;
                 }
-                while (num7 < num6);
-                OBRAZO.DataModels.Session.PulseGroupData pulseGroup2 = _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)currentIndex - 1));
-                int num8 = (pulseGroup2.Shape == 0) ? 180 : 90;
-                int num9 = 80;
-                if (voltageScale && pulseTrain.Voltage < 75.0)
+                while (trainIndex < trainCount);
+                OBRAZO.DataModels.Session.PulseGroupData lastGroup = _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)currentIndex - 1));
+                int yHeight = (lastGroup.Shape == (int)PulseShape.Bipolar) ? 180 : 90;
+                int yVoltage = 80;
+                if (voltageScale && currentTrain.Voltage < 75.0)
                 {
-                    num9 = (int)pulseTrain.Voltage + 1;
-                    while (num9 % 5 > 0)
+                    yVoltage = (int)currentTrain.Voltage + 1;
+                    while (yVoltage % 5 > 0)
                     {
-                        num9++;
+                        yVoltage++;
                     }
-                    num8 = ((pulseGroup2.Shape == 0) ? (num9 * 2 + 10) : (num9 + 10));
+                    yHeight = ((lastGroup.Shape == (int)PulseShape.Bipolar) ? (yVoltage * 2 + 10) : (yVoltage + 10));
                 }
-                fWindowSize = (float)pulseTrain.TrainTime;
-                double num10 = (w - 4.0) / (float)fWindowSize;
-                double num11 = 1.0;
+                fWindowSize = currentTrain.TrainTime;
+                double xStep = (w - RIGHT_BORDER) / fWindowSize;
+                double yStep = 1.0;
                 double yStart = y;
-                AdjustYStart(channel, h, ref yStart, (PulseShape)pulseGroup2.Shape);
-                num11 = h / (double)num8;
-                double num12 = 0.0;
-                double num13 = (double)pulseTrain.Voltage * num11 + 0.5;
-                double num14 = pulseTrain.HighPulseTime * num10;
-                double num15 = pulseTrain.LowPulseTime * num10;
-                pdu.MoveTo(num12, yStart);
-                if (num14 < 0.5)
+                AdjustYStart(channel, h, ref yStart, (PulseShape)lastGroup.Shape);
+                yStep = h / yHeight;
+                double curLeft = 0.0;
+                double curH = currentTrain.Voltage * yStep + 0.5;
+                double curHPW = currentTrain.HighPulseTime * xStep;
+                double curLPW = currentTrain.LowPulseTime * xStep;
+                pdu.MoveTo(curLeft, yStart);
+                if (curHPW < 0.5)
                 {
-                    double num16 = pulseTrain.TrainTime * num10 + 0.5;
-                    switch ((PulseShape)pulseGroup2.Shape)
+                    double curTT = currentTrain.TrainTime * xStep + 0.5;
+                    switch ((PulseShape)lastGroup.Shape)
                     {
                         case PulseShape.Bipolar:
-                            pdu.FillSolidRect(num12 + 0.5, yStart + (num13 + 0.5), num16, 0.0 - (2.0 * num13 + 0.5), Brushes.Black);
+                            pdu.FillSolidRect(curLeft + 0.5, yStart + (curH + 0.5), curTT, -(2.0 * curH + 0.5), Brushes.Black);
                             break;
                         case PulseShape.PositiveMonopolar:
-                            pdu.FillSolidRect(num12 + 0.5, yStart, num16, 0.0 - (num13 + 0.5), Brushes.Black);
+                            pdu.FillSolidRect(curLeft + 0.5, yStart, curTT, -(curH + 0.5), Brushes.Black);
                             break;
                         case PulseShape.NegativeMonopolar:
-                            pdu.FillSolidRect(num12 + 0.5, yStart, num16, num13, Brushes.Black);
+                            pdu.FillSolidRect(curLeft + 0.5, yStart, curTT, curH, Brushes.Black);
                             break;
                     }
-                    num12 += num16;
+                    curLeft += curTT;
                     return;
                 }
-                for (ulong num17 = 0uL; num17 < pulseTrain.PulseCount; num17++)
+                for (ulong k = 0uL; k < currentTrain.PulseCount; k++)
                 {
-                    bool isLast = num17 == pulseTrain.PulseCount - 1;
-                    switch ((PulseShape)pulseGroup2.Shape)
+                    bool isLast = k == currentTrain.PulseCount - 1;
+                    switch ((PulseShape)lastGroup.Shape)
                     {
                         case PulseShape.Bipolar:
-                            if (num17 % 2 == 0)
+                            if (k % 2 == 0)
                             {
-                                DrawPositivePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
+                                DrawPositivePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                             }
                             else
                             {
-                                DrawNegativePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
+                                DrawNegativePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                             }
                             break;
                         case PulseShape.PositiveMonopolar:
-                            DrawPositivePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
+                            DrawPositivePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                             break;
                         case PulseShape.NegativeMonopolar:
-                            DrawNegativePulse(pdu, ref num12, yStart, num14, num15, num13, isLast, Brushes.Black, 1.0);
+                            DrawNegativePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast, Brushes.Black, 1.0);
                             break;
                     }
                 }
@@ -659,41 +652,40 @@ namespace MyoPULSE3.Graph
         {
             PulseGroup2 currentGroup = _graphModel.CompleteProtocol.GetCurrentGroup(channel);
             height -= 30.0;
-            float num = ((currentGroup.SimplePulseShape == PulseShape.Bipolar) ? 180 : 90);
-            int num2 = 80;
+            float yHeight = ((currentGroup.SimplePulseShape == PulseShape.Bipolar) ? 180 : 90);
+            int yVoltage = 80;
             if (voltageScale && currentGroup.SimplePulseVoltage < 75.0)
             {
-                num2 = (int)((double)currentGroup.SimplePulseVoltage + 1.0);
-                while (num2 % 5 > 0)
+                yVoltage = (int)(currentGroup.SimplePulseVoltage + 1.0);
+                while (yVoltage % 5 > 0)
                 {
-                    num2++;
+                    yVoltage++;
                 }
-                num = ((currentGroup.SimplePulseShape == PulseShape.Bipolar) ? (num2 * 2 + 10) : (num2 + 10));
+                yHeight = ((currentGroup.SimplePulseShape == PulseShape.Bipolar) ? (yVoltage * 2 + 10) : (yVoltage + 10));
             }
-            double num3 = height / (double)num;
-            double num4 = width / fWindowSize;
-            float num5 = _graphModel.CalculatePulseTime(channel);
-            _ = fWindowSize / num5;
-            double num6 = (double)_graphModel.StimulatorSession.TimerValues[channel] % (double)num5 * num4;
+            double yStep = height / yHeight;
+            double xStep = width / fWindowSize;
+            float pulseTime = _graphModel.CalculatePulseTime(channel);
+            double curLeft = (double)_graphModel.StimulatorSession.TimerValues[channel] % (double)pulseTime * xStep;
             double yStart = top;
             AdjustYStart(channel, height, ref yStart, currentGroup.SimplePulseShape);
-            pdu.MoveTo((int)(num6 + 0.5), yStart);
-            double num7 = (double)currentGroup.SimplePulseVoltage * num3 + 0.5;
-            double num8 = (double)currentGroup.SimpleHighPulseTime * num4;
-            double num9 = (double)currentGroup.SimpleLowPulseTime * num4;
-            while (num6 < width)
+            pdu.MoveTo((int)(curLeft + 0.5), yStart);
+            double curH = currentGroup.SimplePulseVoltage * yStep + 0.5;
+            double curHPW = currentGroup.SimpleHighPulseTime * xStep;
+            double curLPW = currentGroup.SimpleLowPulseTime * xStep;
+            while (curLeft < width)
             {
                 switch (currentGroup.SimplePulseShape)
                 {
                     case PulseShape.NegativeMonopolar:
-                        DrawNegativePulse(pdu, ref num6, yStart, num8, num9, num7, isLast: false, System.Windows.Media.Brushes.Black, 1.0);
+                        DrawNegativePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast: false, System.Windows.Media.Brushes.Black, 1.0);
                         break;
                     case PulseShape.PositiveMonopolar:
-                        DrawPositivePulse(pdu, ref num6, yStart, num8, num9, num7, isLast: false, System.Windows.Media.Brushes.Black, 1.0);
+                        DrawPositivePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast: false, System.Windows.Media.Brushes.Black, 1.0);
                         break;
                     case PulseShape.Bipolar:
-                        DrawPositivePulse(pdu, ref num6, yStart, num8, num9, num7, isLast: false, System.Windows.Media.Brushes.Black, 1.0);
-                        DrawNegativePulse(pdu, ref num6, yStart, num8, num9, num7, isLast: false, System.Windows.Media.Brushes.Black, 2.0);
+                        DrawPositivePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast: false, System.Windows.Media.Brushes.Black, 1.0);
+                        DrawNegativePulse(pdu, ref curLeft, yStart, curHPW, curLPW, curH, isLast: false, System.Windows.Media.Brushes.Black, 2.0);
                         break;
                 }
             }
