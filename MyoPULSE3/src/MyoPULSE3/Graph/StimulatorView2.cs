@@ -99,12 +99,10 @@ namespace MyoPULSE3.Graph
             }
 
 
-            _realchannels = _channels;
-
             bool redraw = false;
             for (int i = 0; i < _channels; i++)
             {
-                if (GraphModel.PeriodicUpdateStimulatorInfo.Channels[i].Status > 0)
+                if (GraphModel.PeriodicUpdateStimulatorInfo.Channels[i].Status > StimulatorStatus.STATUS_NOPULSE)
                 {
                     RedrawDelay = 0;
                     redraw = true;
@@ -128,7 +126,7 @@ namespace MyoPULSE3.Graph
             {
                 StimulatorInfo info = GraphModel.PeriodicUpdateStimulatorInfo.Channels[c];
 
-                if (info.Status > 0 || !redraw)
+                if (info.Status > StimulatorStatus.STATUS_NOPULSE || !redraw)
                 {
                     if (info.PulseType >= StimulatorPulseType.SinglePulse)
                     {
@@ -165,7 +163,7 @@ namespace MyoPULSE3.Graph
 
             if (_realchannels > 0)
             {
-                double channelheight = (Rect.h - (_realchannels * (10.0 + 1.0))) / _realchannels;
+                double channelheight = (Rect.h - (_realchannels * (HEADER_SPACE + 1.0))) / _realchannels;
                 double yTop = HEADER_SPACE;
 
                 DrawingUtility du = new DrawingUtility();
@@ -220,35 +218,31 @@ namespace MyoPULSE3.Graph
 
             if (groupCount >= 1)
             {
-                System.Windows.Media.Color blank1 = System.Windows.Media.Color.FromRgb(240, 240, 240);
-                System.Windows.Media.Color blank2 = System.Windows.Media.Colors.Black;
-                ulong countdownPulseCount = 0, countdownGroupCount = 0, runningGroup = 0;
+                System.Windows.Media.Color pauseColor = System.Windows.Media.Color.FromRgb(240, 240, 240);
+                System.Windows.Media.Color pulseColor = System.Windows.Media.Colors.Black;
+                ulong groupStartTime = 0, prevGroupStartTime = 0, groupIndex = 0;
 
-                GraphModel.GetCurrentGroupAndTimer(channel, ref countdownPulseCount, ref runningGroup, ref countdownGroupCount);
+                GraphModel.GetCurrentGroupAndTimer(channel, ref groupStartTime, ref groupIndex, ref prevGroupStartTime);
 
                 ulong runningTime = Session.TimerValues[channel];
-                ulong startOfGroup = 0;
-                ulong isPauseBetweenGroups = GraphModel.IsCurrentTimePauseBetweenGroups(channel, runningTime);
+                ulong pauseEndTime = GraphModel.IsCurrentTimePauseBetweenGroups(channel, runningTime);
 
-                startOfGroup = isPauseBetweenGroups;
-
-                if (isPauseBetweenGroups > 0 && startOfGroup > runningTime)
+                if (pauseEndTime > 0 && pauseEndTime > runningTime)
                 {
-                    PulseGroupData lastGroup = GraphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)runningGroup - 1));
-                    double runningGroups = countdownPulseCount - runningTime;
-                    double count = countdownPulseCount - countdownGroupCount;
-                    double xRunning = width - left * 2;
-                    double yRunning = height;
-                    double posX = (count - runningGroups) / count * xRunning;
+                    GraphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)groupIndex - 1));
+                    double remaining = groupStartTime - runningTime;
+                    double pauseLength = groupStartTime - prevGroupStartTime;
+                    double pauseWidth = width - left * 2;
+                    double posX = (pauseLength - remaining) / pauseLength * pauseWidth;
 
-                    du.FillSolidRect(left, top, xRunning, yRunning, blank1);
+                    du.FillSolidRect(left, top, pauseWidth, height, pauseColor);
                     du.MoveTo(left + posX, top);
-                    du.LineTo(left + posX, top + height + RIGHT_BORDER, blank2, 1);
+                    du.LineTo(left + posX, top + height + RIGHT_BORDER, pulseColor, 1);
 
                     return;
                 }
 
-                PulseGroupData group = GraphModel.GetPulseGroup(channel, (int)runningGroup);
+                PulseGroupData group = GraphModel.GetPulseGroup(channel, (int)groupIndex);
                 double yHeight = (group.Shape == (int)PulseShape.Bipolar ? 180.0 : 90.0);
                 double yVoltage = 80.0;
                 int trainCount = GraphModel.GetTrainCount(channel, groupCount > 0 ? groupCount - 1 : groupCount);
@@ -324,22 +318,22 @@ namespace MyoPULSE3.Graph
                                 switch (pulseShape)
                                 {
                                     case PulseShape.NegativeMonopolar:
-                                        du.DrawNegativePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, blank2);
+                                        du.DrawNegativePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, pulseColor);
                                         break;
 
                                     case PulseShape.PositiveMonopolar:
-                                        du.DrawPositivePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, blank2);
+                                        du.DrawPositivePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, pulseColor);
                                         break;
 
                                     case PulseShape.Bipolar:
                                         {
                                             if (k % 2 == 0)
                                             {
-                                                du.DrawPositivePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, blank2);
+                                                du.DrawPositivePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, pulseColor);
                                             }
                                             else
                                             {
-                                                du.DrawNegativePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, blank2);
+                                                du.DrawNegativePulse(ref curLeft, yStart, curHPW, curLPW, curH, end, pulseColor);
                                             }
                                         }
                                         break;
@@ -351,9 +345,9 @@ namespace MyoPULSE3.Graph
                         {
                             double curPTP = train.PulseTrainPause * xStep;
 
-                            du.FillSolidRect(curLeft, top, curPTP, height + RIGHT_BORDER, blank1);
+                            du.FillSolidRect(curLeft, top, curPTP, height + RIGHT_BORDER, pauseColor);
                             curLeft += curPTP;
-                            du.LineTo(curLeft, yStart, blank2, 1);
+                            du.LineTo(curLeft, yStart, pulseColor, 1);
                         }
 
                         left1 = curLeft;
@@ -363,20 +357,20 @@ namespace MyoPULSE3.Graph
                     {
                         double curPGP = currentGroup.PulseGroupPause * xStep;
 
-                        du.FillSolidRect(left1, top, curPGP, height + RIGHT_BORDER, blank1);
+                        du.FillSolidRect(left1, top, curPGP, height + RIGHT_BORDER, pauseColor);
                         left1 += curPGP;
                     }
                 }
 
                 if (height >= MINIMUM_TICK_HEIGHT)
                 {
-                    du.DrawTicks(yStart, height, width, yStep, (PulseShape)group.Shape, yVoltage, blank2);
+                    du.DrawTicks(yStart, height, width, yStep, (PulseShape)group.Shape, yVoltage, pulseColor);
                 }
 
                 double xPosition = Session.TimerValues[channel] * xStep;
 
                 du.MoveTo(xPosition, top);
-                du.LineTo(xPosition, top + height + RIGHT_BORDER, blank2, 1);
+                du.LineTo(xPosition, top + height + RIGHT_BORDER, pulseColor, 1);
             }
         }
 
@@ -401,14 +395,8 @@ namespace MyoPULSE3.Graph
 
             int groupCount = GraphModel.GetGroupCount(channel);
 
-            runningSum = 0;
-
-            System.Windows.Media.Color blank2 = Telerik.Windows.Controls.Windows11Palette.Palette.SecondaryForegroundColor; 
-            System.Windows.Media.Color blank3 = Telerik.Windows.Controls.Windows11Palette.Palette.AccentMouseOverColor;
-
-            System.Diagnostics.Stopwatch sw1 = new System.Diagnostics.Stopwatch();
-
-            sw1.Start();
+            System.Windows.Media.Color pulseColor = Telerik.Windows.Controls.Windows11Palette.Palette.SecondaryForegroundColor; 
+            System.Windows.Media.Color pauseColor = Telerik.Windows.Controls.Windows11Palette.Palette.AccentMouseOverColor;
 
             System.Collections.Generic.List<double> points = new List<double>();
 
@@ -475,7 +463,7 @@ namespace MyoPULSE3.Graph
                     pulseCount = 0;
                     trainCount++;                    
 
-                    du.PolyLineTo(points.ToArray(), blank2);
+                    du.PolyLineTo(points.ToArray(), pulseColor);
                     points.Clear();
 
                     if (trainCount != group.NumberOfTrains && group.PulseTrainPause > 0)
@@ -483,7 +471,7 @@ namespace MyoPULSE3.Graph
                         xStart += xStep;
                         double pauseBetweenTrains = group.PulseTrainPause * xStep;
 
-                        du.FillSolidRect(xStart, (double)yAxis - 10.0, pauseBetweenTrains, 20.0, blank3);
+                        du.FillSolidRect(xStart, yAxis - 10.0, pauseBetweenTrains, 20.0, pauseColor);
                         xStart += pauseBetweenTrains;
                         runningSum += group.PulseTrainPause;
                     }
@@ -498,7 +486,7 @@ namespace MyoPULSE3.Graph
                             xStart += xStep;
                             double pauseBetweenTrainGroups = group.PauseBetweenTrainGroups * xStep;
                             runningSum += group.PauseBetweenTrainGroups;
-                            du.FillSolidRect(xStart, (double)yAxis-10.0, pauseBetweenTrainGroups, 20.0, blank3);
+                            du.FillSolidRect(xStart, yAxis-10.0, pauseBetweenTrainGroups, 20.0, pauseColor);
                             xStart += pauseBetweenTrainGroups;
                         }
 
@@ -512,7 +500,7 @@ namespace MyoPULSE3.Graph
                                 xStart += xStep;
                                 double startOfNextGroup = group.PauseBeforeStartOfNextGroup * xStep;
 
-                                du.FillSolidRect(xStart, (double)yAxis - 10.0, startOfNextGroup, 20.0, blank3);
+                                du.FillSolidRect(xStart, yAxis - 10.0, startOfNextGroup, 20.0, pauseColor);
                                 xStart += startOfNextGroup;
                                 runningSum += group.PauseBeforeStartOfNextGroup;
                             }
@@ -523,19 +511,18 @@ namespace MyoPULSE3.Graph
 
             if(points.Count>0)
             {
-                du.PolyLineTo(points.ToArray(), blank2);
+                du.PolyLineTo(points.ToArray(), pulseColor);
                 points.Clear();
             }
 
-            if (this.GraphModel.GetStimulatorChannelInfo(channel).Status>0)
+            if (this.GraphModel.GetStimulatorChannelInfo(channel).Status > StimulatorStatus.STATUS_NOPULSE)
             {
-                double scale = xStep;
-                double xPosition = GraphModel.StimulatorSession.TimerValues[channel] * scale - 1.0 * scale;
+                double xPosition = GraphModel.StimulatorSession.TimerValues[channel] * xStep - 1.0 * xStep;
 
                 for (double i = xPosition; i < xPosition + 3; i++)
                 {
                     du.MoveTo(i, top);
-                    du.DottedLineTo(i, top + height, (System.Windows.Media.Color)System.Windows.Media.Colors.Gray, 2, 4);
+                    du.DottedLineTo(i, top + height, System.Windows.Media.Colors.Gray, 2, 4);
                 }
             }
 
@@ -615,7 +602,7 @@ namespace MyoPULSE3.Graph
 
             if (height >= MINIMUM_TICK_HEIGHT)
             {
-                du.DrawTicks(yStart, height, width, yStep, (PulseShape)group.SimplePulseShape, yVoltage, fore);
+                du.DrawTicks(yStart, height, width, yStep, group.SimplePulseShape, yVoltage, fore);
             }
         }
 
@@ -685,7 +672,7 @@ namespace MyoPULSE3.Graph
 
             if (height >= MINIMUM_TICK_HEIGHT)
             {
-                du.DrawTicks(yStart, height, width, yStep, (PulseShape)group.SimplePulseShape, yVoltage, fore);
+                du.DrawTicks(yStart, height, width, yStep, group.SimplePulseShape, yVoltage, fore);
             }
         }
 
