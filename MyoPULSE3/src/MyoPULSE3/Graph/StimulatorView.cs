@@ -176,10 +176,10 @@ namespace MyoPULSE3.Graph
             {
                 return;
             }
-            ulong currentElapsedTime = 0uL;
-            ulong runningCurrentGroup = 0uL;
-            ulong currentIndex = 0uL;
-            _graphModel.GetCurrentGroupAndTimer(channel, ref currentElapsedTime, ref currentIndex, ref runningCurrentGroup);
+            ulong groupStartTime = 0uL;
+            ulong prevGroupStartTime = 0uL;
+            ulong groupIndex = 0uL;
+            _graphModel.GetCurrentGroupAndTimer(channel, ref groupStartTime, ref groupIndex, ref prevGroupStartTime);
             ulong runningElapsedTime = _graphModel.StimulatorSession.TimerValues[channel];
             ulong pauseEndTime = _graphModel.IsCurrentTimePauseBetweenGroups(channel, runningElapsedTime);
             PulseDrawingUtility pdu = new PulseDrawingUtility
@@ -189,9 +189,9 @@ namespace MyoPULSE3.Graph
             };
             if (pauseEndTime > 0 && pauseEndTime > runningElapsedTime)
             {
-                _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)currentIndex - 1));
-                double remaining = currentElapsedTime - runningElapsedTime;
-                double pauseLength = currentElapsedTime - runningCurrentGroup;
+                _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)groupIndex - 1));
+                double remaining = groupStartTime - runningElapsedTime;
+                double pauseLength = groupStartTime - prevGroupStartTime;
                 double pauseWidth = width - x * 2.0;
                 double posX = (pauseLength - remaining) / pauseLength * pauseWidth;
                 pdu.FillSolidRect(x, y, pauseWidth, height, pdu.CreateBrushFromRGB(240, 240, 240));
@@ -200,7 +200,7 @@ namespace MyoPULSE3.Graph
             }
             else
             {
-                OBRAZO.DataModels.Session.PulseGroupData group = _graphModel.GetPulseGroup(channel, (int)currentIndex);
+                OBRAZO.DataModels.Session.PulseGroupData group = _graphModel.GetPulseGroup(channel, (int)groupIndex);
                 int yHeight = (group.Shape == (int)PulseShape.Bipolar) ? 180 : 90;
                 int yVoltage = 80;
                 int trainCount = _graphModel.GetTrainCount(channel, groupCount - 1);
@@ -316,17 +316,17 @@ namespace MyoPULSE3.Graph
         {
             h -= 30.0;
             _graphModel.CalculateRunningTime(channel);
-            ulong currentElapsedTime = 0uL;
-            ulong currentIndex = 0uL;
-            ulong runningCurrentGroup = 0uL;
-            _graphModel.GetCurrentGroupAndTimer(channel, ref currentElapsedTime, ref runningCurrentGroup, ref currentIndex);
+            ulong groupStartTime = 0uL;
+            ulong prevGroupStartTime = 0uL;
+            ulong groupIndex = 0uL;
+            _graphModel.GetCurrentGroupAndTimer(channel, ref groupStartTime, ref groupIndex, ref prevGroupStartTime);
             ulong runningElapsedTime = _graphModel.StimulatorSession.TimerValues[channel];
             ulong pauseEndTime = _graphModel.IsCurrentTimePauseBetweenGroups(channel, runningElapsedTime);
             if (pauseEndTime > 0 && pauseEndTime > runningElapsedTime)
             {
-                _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)runningCurrentGroup - 1));
-                double remaining = currentElapsedTime - runningElapsedTime;
-                double pauseLength = currentElapsedTime - currentIndex;
+                _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)groupIndex - 1));
+                double remaining = groupStartTime - runningElapsedTime;
+                double pauseLength = groupStartTime - prevGroupStartTime;
                 double pauseWidth = w - x * 2.0;
                 double posX = (pauseLength - remaining) / pauseLength * pauseWidth;
                 pdu.FillSolidRect(x, y, pauseWidth, h, Brushes.Gray);
@@ -335,15 +335,15 @@ namespace MyoPULSE3.Graph
                 return;
             }
             int groupCount = _graphModel.GetGroupCount(channel);
-            if (groupCount < (int)runningCurrentGroup)
+            if (groupCount < (int)groupIndex)
             {
                 return;
             }
-            OBRAZO.DataModels.Session.PulseGroupData group = _graphModel.GetPulseGroup(channel, (int)runningCurrentGroup);
+            OBRAZO.DataModels.Session.PulseGroupData group = _graphModel.GetPulseGroup(channel, (int)groupIndex);
             int yHeight = (group.Shape == (int)PulseShape.Bipolar) ? 180 : 90;
             int yVoltage = 80;
-            int trainCount = _graphModel.GetTrainCount(channel, (int)runningCurrentGroup);
-            OBRAZO.DataModels.Session.PulseTrainData lastTrain = _graphModel.GetPulseTrain(channel, (int)runningCurrentGroup, trainCount - ((trainCount > 0) ? 1 : 0));
+            int trainCount = _graphModel.GetTrainCount(channel, (int)groupIndex);
+            OBRAZO.DataModels.Session.PulseTrainData lastTrain = _graphModel.GetPulseTrain(channel, (int)groupIndex, trainCount - ((trainCount > 0) ? 1 : 0));
             if (voltageScale && lastTrain.Voltage < 75.0)
             {
                 yVoltage = (int)lastTrain.Voltage + 1;
@@ -354,13 +354,13 @@ namespace MyoPULSE3.Graph
                 yHeight = ((group.Shape == (int)PulseShape.Bipolar) ? (yVoltage * 2 + 10) : (yVoltage + 10));
             }
             fWindowSize = group.GroupTime;
-            bool hasNextGroup = (int)runningCurrentGroup < groupCount - 1;
+            bool hasNextGroup = (int)groupIndex < groupCount - 1;
             if (hasNextGroup)
             {
                 fWindowSize += group.PulseGroupPause;
             }
             double xStep = (w - RIGHT_BORDER) / fWindowSize;
-            int groupTrainCount = _graphModel.GetTrainCount(channel, (int)runningCurrentGroup);
+            int groupTrainCount = _graphModel.GetTrainCount(channel, (int)groupIndex);
             int left = 0;
             double yStep = 1.0;
             double yStart = y;
@@ -369,7 +369,7 @@ namespace MyoPULSE3.Graph
             yStep = h / yHeight;
             for (int i = 0; i < groupTrainCount; i++)
             {
-                OBRAZO.DataModels.Session.PulseTrainData train = _graphModel.GetPulseTrain(channel, (int)runningCurrentGroup, i);
+                OBRAZO.DataModels.Session.PulseTrainData train = _graphModel.GetPulseTrain(channel, (int)groupIndex, i);
                 double curLeft = left;
                 double curH = train.Voltage * yStep + 0.5;
                 double curHPW = train.HighPulseTime * xStep;
@@ -533,17 +533,17 @@ namespace MyoPULSE3.Graph
         private void DrawCurrentTrainPulse(PulseDrawingUtility pdu, int channel, double x, double y, double w, double h, bool voltageScale)
         {
             h -= 30.0;
-            ulong currentElapsedTime = 0uL;
-            ulong runningCurrentGroup = 0uL;
-            ulong currentIndex = 0uL;
-            _graphModel.GetCurrentGroupAndTimer(channel, ref currentElapsedTime, ref currentIndex, ref runningCurrentGroup);
+            ulong groupStartTime = 0uL;
+            ulong prevGroupStartTime = 0uL;
+            ulong groupIndex = 0uL;
+            _graphModel.GetCurrentGroupAndTimer(channel, ref groupStartTime, ref groupIndex, ref prevGroupStartTime);
             _graphModel.CalculateRunningTime(channel);
             ulong runningElapsedTime = _graphModel.StimulatorSession.TimerValues[channel];
             ulong pauseEndTime = _graphModel.IsCurrentTimePauseBetweenGroups(channel, runningElapsedTime);
             if (pauseEndTime > 0 && pauseEndTime > runningElapsedTime)
             {
-                double remaining = currentElapsedTime - runningElapsedTime;
-                double pauseLength = currentElapsedTime - runningCurrentGroup;
+                double remaining = groupStartTime - runningElapsedTime;
+                double pauseLength = groupStartTime - prevGroupStartTime;
                 double pauseWidth = w - x * 2.0;
                 double posX = (pauseLength - remaining) / pauseLength * pauseWidth;
                 pdu.FillSolidRect(x, y, pauseWidth, h, Brushes.Gray);
@@ -552,22 +552,22 @@ namespace MyoPULSE3.Graph
             }
             else
             {
-                if (_graphModel.GetGroupCount(channel) < (int)currentIndex)
+                if (_graphModel.GetGroupCount(channel) < (int)groupIndex)
                 {
                     return;
                 }
-                OBRAZO.DataModels.Session.PulseGroupData group = _graphModel.GetPulseGroup(channel, (int)currentIndex);
+                OBRAZO.DataModels.Session.PulseGroupData group = _graphModel.GetPulseGroup(channel, (int)groupIndex);
                 double elapsed = _graphModel.StimulatorSession.TimerValues[channel] - group.StartTime;
                 if (elapsed < 0.0)
                 {
                     return;
                 }
-                int trainCount = _graphModel.GetTrainCount(channel, (int)currentIndex);
+                int trainCount = _graphModel.GetTrainCount(channel, (int)groupIndex);
                 int trainIndex = 0;
-                OBRAZO.DataModels.Session.PulseTrainData currentTrain = _graphModel.GetPulseTrain(channel, (int)currentIndex, trainIndex);
+                OBRAZO.DataModels.Session.PulseTrainData currentTrain = _graphModel.GetPulseTrain(channel, (int)groupIndex, trainIndex);
                 do
                 {
-                    OBRAZO.DataModels.Session.PulseTrainData train = _graphModel.GetPulseTrain(channel, (int)currentIndex, trainIndex);
+                    OBRAZO.DataModels.Session.PulseTrainData train = _graphModel.GetPulseTrain(channel, (int)groupIndex, trainIndex);
                     if (elapsed - (int)train.TrainTime < 0.0)
                     {
                         currentTrain = train;
@@ -577,7 +577,7 @@ namespace MyoPULSE3.Graph
                     trainIndex++;
                 }
                 while (trainIndex < trainCount);
-                OBRAZO.DataModels.Session.PulseGroupData lastGroup = _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)currentIndex - 1));
+                OBRAZO.DataModels.Session.PulseGroupData lastGroup = _graphModel.GetPulseGroup(channel, (int)Math.Max(0L, (long)groupIndex - 1));
                 int yHeight = (lastGroup.Shape == (int)PulseShape.Bipolar) ? 180 : 90;
                 int yVoltage = 80;
                 if (voltageScale && currentTrain.Voltage < 75.0)
