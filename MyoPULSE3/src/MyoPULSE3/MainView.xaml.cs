@@ -52,7 +52,6 @@ namespace MyoPULSE3
             Unloaded += MainView_Unloaded;
         }
 
-        StimulatorDeviceProtocol shapes = new StimulatorDeviceProtocol();
         /// <summary>
         /// Subscribing and building the view run under the shared lock, so no other lock holder can
         /// change the configuration between reading the graph model and reading its session.
@@ -130,14 +129,14 @@ namespace MyoPULSE3
 			// busy flip is applied on a later call because its cached value is left unchanged. A
 			// restored connection shows the busy mask again while the cached state is busy.
 			bool isBusySharedConfig = SharedConfig.Instance().IsBusy;
-			bool AnyConnected = SharedConfig.Instance().AnyConnected;
+			bool anyConnected = SharedConfig.Instance().AnyConnected;
 
-            if (_isConnectedSharedConfig != AnyConnected)
+            if (_isConnectedSharedConfig != anyConnected)
             {
                 _Gm_PropertyChangedTime = DateTime.MinValue;
-                _isConnectedSharedConfig = AnyConnected;
-                overviewBusyIndicator.BusyContent = AnyConnected ? "Please wait..." : "No connection";
-                overviewBusyIndicator.IsBusy = !AnyConnected || _isBusySharedConfig;
+                _isConnectedSharedConfig = anyConnected;
+                overviewBusyIndicator.BusyContent = anyConnected ? "Please wait..." : "No connection";
+                overviewBusyIndicator.IsBusy = !anyConnected || _isBusySharedConfig;
                 channelsBusyIndicator.BusyContent = overviewBusyIndicator.BusyContent;
                 channelsBusyIndicator.IsBusy = overviewBusyIndicator.IsBusy;
             }
@@ -164,8 +163,6 @@ namespace MyoPULSE3
                         w = this.GraphCanvas.ActualWidth,
                         h = this.GraphCanvas.ActualHeight,
                     };
-                    Stopwatch stopwatch = new Stopwatch();
-                    stopwatch.Start();
                     // Drawing holds the shared lock, so another lock holder cannot change the
                     // configuration the view reads in the middle of a draw.
                     using (new SharedConfigLock())

@@ -155,7 +155,7 @@ namespace MyoPULSE3
         private void RibbonExportToPDFCommandExecute(object s)
             {
             CompleteProtocol cp;
-            int channels = 8;
+            int channels = OBRAZO.Constants.STIMULATOR_CHANNELS;
             using (var config = new SharedConfigLock())
                 {
                 cp = config.Instance.GraphModel.CompleteProtocol;
@@ -189,7 +189,7 @@ namespace MyoPULSE3
         private void RibbonExportToTextCommandExecute(object s)
             {
             CompleteProtocol cp;
-            int channels = 8;
+            int channels = OBRAZO.Constants.STIMULATOR_CHANNELS;
             using (var config = new SharedConfigLock())
                 {
                 cp = config.Instance.GraphModel.CompleteProtocol;
@@ -250,7 +250,7 @@ namespace MyoPULSE3
             protocol.Activated += Protocols_Activated;
             protocol.Deactivated += Protocols_Deactivated;
             protocol.Header = "New protocol";
-            protocol.Content = new ProtocolDiagram.MainWindow(0, (CompleteProtocol)null);
+            protocol.Content = new ProtocolDiagram.MainWindow(0, null);
             this.mainview.GraphRadPaneGroup.Items.Add(protocol);
             }
 
@@ -258,7 +258,6 @@ namespace MyoPULSE3
             {
             RadPane sndr = sender as RadPane;
             ProtocolDiagram.MainWindow pdmw = sndr.Content as ProtocolDiagram.MainWindow;
-            var pcdm = pdmw.ProtocolOverview.ChannelDataModel;
 
             this.MainWindowRibbonContextModel.ProtocolsPulseTypeModel.ChannelData = pdmw.ProtocolOverview.ChannelDataModel;
             this.ribbonProtocols.IsSelected = true;
@@ -290,7 +289,7 @@ namespace MyoPULSE3
                 }
             }
 
-        private bool RibbonForceDecrementVoltageCommandCan(object sender) // Force voltage 'Can increment' and 'Can decrement'
+        private bool RibbonForceVoltageCommandCanExecute(object sender) // Force voltage 'Can increment' and 'Can decrement'
             {
             if (sender == null) return false;
 
@@ -307,7 +306,7 @@ namespace MyoPULSE3
 
             }
 
-        private void RibbonForceDecrementVoltageCommandCommand(object sender)
+        private void RibbonForceDecrementVoltageCommand(object sender)
             {
             MyoPULSE32.ViewModels.ForeVoltageRelationship forceVoltage = sender as MyoPULSE32.ViewModels.ForeVoltageRelationship;
 
@@ -352,8 +351,8 @@ namespace MyoPULSE3
                     Voltage = 0,
                     PulseWidth = 20,
                     IncrementVoltage = 0.1,
-                    IncrementVoltageCommand = new Helpers.RelayCommand(RibbonForceIncrementVoltageCommand, RibbonForceDecrementVoltageCommandCan),
-                    DecrementVoltageCommand = new Helpers.RelayCommand(RibbonForceDecrementVoltageCommandCommand, RibbonForceDecrementVoltageCommandCan)
+                    IncrementVoltageCommand = new Helpers.RelayCommand(RibbonForceIncrementVoltageCommand, RibbonForceVoltageCommandCanExecute),
+                    DecrementVoltageCommand = new Helpers.RelayCommand(RibbonForceDecrementVoltageCommand, RibbonForceVoltageCommandCanExecute)
                     };
                 forceVoltage.DataContext = fvr;
                 
@@ -401,8 +400,8 @@ namespace MyoPULSE3
             {
             using (var config = new SharedConfigLock())
                 {
-                var config2 = config.Instance;
-                var pusi = config2.PeriodicUpdateStimulatorInfo;
+                var sharedConfig = config.Instance;
+                var pusi = sharedConfig.PeriodicUpdateStimulatorInfo;
 
                 int channel = 0;
                 StimulatorStatus[] permissiveMask = { StimulatorStatus.STATUS_NOPULSE, StimulatorStatus.STATUS_PAUSE };
@@ -418,7 +417,7 @@ namespace MyoPULSE3
                             case StimulatorPulseType.ContinousPulse: statusNew = StimulatorStatus.STATUS_CONTINUE; break;
                             case StimulatorPulseType.TrainPulse: statusNew = StimulatorStatus.STATUS_TRAIN; break;
                             }
-                        config2.SetChannelStatus(channel, statusNew, it.PulseType);
+                        sharedConfig.SetChannelStatus(channel, statusNew, it.PulseType);
                         }
                     }
                 }
@@ -437,8 +436,8 @@ namespace MyoPULSE3
             {
             using (var config = new SharedConfigLock())
                 {
-                var config2 = config.Instance;
-                var pusi = config2.PeriodicUpdateStimulatorInfo;
+                var sharedConfig = config.Instance;
+                var pusi = sharedConfig.PeriodicUpdateStimulatorInfo;
 
                 int channel = 0;
                 StimulatorStatus[] permissiveMask = { StimulatorStatus.STATUS_CONTINUE, StimulatorStatus.STATUS_TRAIN };
@@ -447,7 +446,7 @@ namespace MyoPULSE3
                     channel++;
                     if (permissiveMask.Contains(it.Status))
                         {
-                        config2.SetChannelStatus(channel, StimulatorStatus.STATUS_PAUSE, it.PulseType);
+                        sharedConfig.SetChannelStatus(channel, StimulatorStatus.STATUS_PAUSE, it.PulseType);
                         }
                     }
                 }
@@ -457,8 +456,8 @@ namespace MyoPULSE3
             {
             using (var config = new SharedConfigLock())
                 {
-                var config2 = config.Instance;
-                var pusi = config2.PeriodicUpdateStimulatorInfo;
+                var sharedConfig = config.Instance;
+                var pusi = sharedConfig.PeriodicUpdateStimulatorInfo;
 
                 int channel = 0;
                 StimulatorStatus[] permissiveMask = { StimulatorStatus.STATUS_PAUSE, StimulatorStatus.STATUS_SINGLE, StimulatorStatus.STATUS_CONTINUE, StimulatorStatus.STATUS_TRAIN };
@@ -467,7 +466,7 @@ namespace MyoPULSE3
                     channel++;
                     if (permissiveMask.Contains(it.Status))
                         {
-                        config2.SetChannelStatus(channel, StimulatorStatus.STATUS_NOPULSE, it.PulseType);
+                        sharedConfig.SetChannelStatus(channel, StimulatorStatus.STATUS_NOPULSE, it.PulseType);
                         }
                     }
                 }
@@ -488,7 +487,7 @@ namespace MyoPULSE3
             bool eightChannels = false;
             using (var config = new SharedConfigLock())
                 {
-                eightChannels = (config.Instance.NumberOfChannels == 8);
+                eightChannels = (config.Instance.NumberOfChannels == OBRAZO.Constants.STIMULATOR_CHANNELS);
                 }
 
             MyoPULSE32.Views.ConfigureInputTriggersWindow managecit = new MyoPULSE32.Views.ConfigureInputTriggersWindow(eightChannels);
@@ -773,7 +772,7 @@ namespace MyoPULSE3
 
             if (current == null)
                 {
-                current = new ProtocolDiagram.MainWindow(0, (CompleteProtocol)null);
+                current = new ProtocolDiagram.MainWindow(0, null);
 
                 RadPane scpm = new RadPane();
                 scpm.Activated += Protocols_Activated;

@@ -285,14 +285,14 @@ namespace MyoPULSE3.Graph
             if (backgroundOnly == false)
             {
                 System.Windows.Media.Pen p = new System.Windows.Media.Pen(System.Windows.Media.Brushes.Gray, 2);
-                double startx = this.Area.x + this.Area.w;
-                for (double x = this.Area.x + gridSize; x < startx; x += gridSize)
+                double right = this.Area.x + this.Area.w;
+                for (double x = this.Area.x + gridSize; x < right; x += gridSize)
                 {
                     MoveTo(x, this.Area.y);
                     LineTo(x, this.Area.y + this.Area.h, p.Brush, 2);
                 }
-                double starty = this.Area.y + this.Area.h;
-                for (double y = this.Area.y + gridSize; y < starty; y += gridSize)
+                double bottom = this.Area.y + this.Area.h;
+                for (double y = this.Area.y + gridSize; y < bottom; y += gridSize)
                 {
                     MoveTo(this.Area.x, y);
                     LineTo(this.Area.x + this.Area.w, y, p.Brush, 2);

@@ -18,15 +18,15 @@ namespace MyoPULSE32.Graph
 
         public DrawingContextCanvas Canvas { get; set; }
 
-        public void DrawEdge(double x1, double y1, double x2, double y2, Color pen)
+        public void DrawEdge(double x1, double y1, double x2, double y2, Color color)
         {
             double oldX = this.X;
             double oldY = this.Y;
             MoveTo(x1, y1);
-            LineTo(x1, y2, pen);
-            LineTo(x2, y2, pen);
-            LineTo(x2, y1, pen);
-            LineTo(x1, y1, pen);
+            LineTo(x1, y2, color);
+            LineTo(x2, y2, color);
+            LineTo(x2, y1, color);
+            LineTo(x1, y1, color);
             MoveTo(oldX, oldY);
         }
 
@@ -83,7 +83,7 @@ namespace MyoPULSE32.Graph
             Y = y;
         }
 
-        public void LineTo(double x, double y, Color pen, int thickness = 1)
+        public void LineTo(double x, double y, Color color, int thickness = 1)
         {
             double x0 = Math.Min(X, x);
             double y0 = Math.Min(Y, y);
@@ -118,7 +118,7 @@ namespace MyoPULSE32.Graph
                 if (y0 + h > _clipArea.Y2)
                     h = (_clipArea.Y2 - y0);
             }
-            Canvas.AddLine(x0, y0, x0 + w, y0 + h, pen, thickness);
+            Canvas.AddLine(x0, y0, x0 + w, y0 + h, color, thickness);
             X = (x > X) ? (x0 + w) : (x0);
             Y = (y > Y) ? (y0 + h) : (y0);
         }
@@ -178,11 +178,11 @@ namespace MyoPULSE32.Graph
         }
 
         DrawingUtilityHelper duh = new DrawingUtilityHelper();
-        Color lightGrayPen;
+        Color borderColor;
 
         public DrawingUtility()
         {
-            lightGrayPen = Windows11Palette.Palette.PrimaryBorderColor;
+            borderColor = Windows11Palette.Palette.PrimaryBorderColor;
         }
 
         public DrawingContextCanvas Canvas
@@ -200,7 +200,7 @@ namespace MyoPULSE32.Graph
                 throw new NullReferenceException("Canvas is null");
 
             // Kanten
-            duh.DrawEdge(fXStart - 1, fYStart - 1, fXStart + fXWidth + 4, fYStart + fYHeight + 4, lightGrayPen);
+            duh.DrawEdge(fXStart - 1, fYStart - 1, fXStart + fXWidth + 4, fYStart + fYHeight + 4, borderColor);
 
             // Hintergrund
             duh.FillSolidRect(fXStart, fYStart, fXWidth, fYHeight, color);
@@ -211,43 +211,43 @@ namespace MyoPULSE32.Graph
             for (double x = fXStart + gridSize; x < (fXStart + fXWidth); x += gridSize)
             {
                 duh.MoveTo(x, fYStart);
-                duh.LineTo(x, fYStart + fYHeight, lightGrayPen, 1);
+                duh.LineTo(x, fYStart + fYHeight, borderColor, 1);
             }
             for (double y = fYStart + gridSize; y < (fYStart + fYHeight); y += gridSize)
             {
                 duh.MoveTo(fXStart, y);
-                duh.LineTo(fXStart + fXWidth, y, lightGrayPen, 1);
+                duh.LineTo(fXStart + fXWidth, y, borderColor, 1);
             }
         }
 
-        public void DrawPositivePulse(ref double xStart, double yStart, double xHighStep, double xLowStep, double yStep, bool isLast, Color pen)
+        public void DrawPositivePulse(ref double xStart, double yStart, double xHighStep, double xLowStep, double yStep, bool isLast, Color color)
         {
             yStart = yStart - yStep;
-            duh.LineTo(xStart, yStart, pen);
+            duh.LineTo(xStart, yStart, color);
             xStart = xStart + xHighStep;
-            duh.LineTo(xStart, yStart, pen);
+            duh.LineTo(xStart, yStart, color);
             yStart = yStart + yStep;
-            duh.LineTo(xStart, yStart, pen);
+            duh.LineTo(xStart, yStart, color);
             if (!isLast)
             {
                 xStart = xStart + xLowStep;
-                duh.LineTo(xStart, yStart, pen);
+                duh.LineTo(xStart, yStart, color);
             }
         }
 
-        public void DrawNegativePulse(ref double xStart, double yStart, double xHighStep, double xLowStep, double yStep, bool isLast, Color pen)
+        public void DrawNegativePulse(ref double xStart, double yStart, double xHighStep, double xLowStep, double yStep, bool isLast, Color color)
         {
 
             yStart = yStart + yStep;
-            duh.LineTo(xStart, yStart, pen);
+            duh.LineTo(xStart, yStart, color);
             xStart = xStart + xHighStep;
-            duh.LineTo(xStart, yStart, pen);
+            duh.LineTo(xStart, yStart, color);
             yStart = yStart - yStep;
-            duh.LineTo(xStart, yStart, pen);
+            duh.LineTo(xStart, yStart, color);
             if (!isLast)
             {
                 xStart = xStart + xLowStep;
-                duh.LineTo(xStart, yStart, pen);
+                duh.LineTo(xStart, yStart, color);
             }
         }
 
@@ -255,7 +255,7 @@ namespace MyoPULSE32.Graph
         /// Voltage scale: a short tick at the left edge every 10 V from the centre line up to
         /// maxVoltage, above it for positive pulses and below it for negative ones.
         /// </summary>
-        public void DrawTicks(double yCenter, double height, double width, double vScale, PulseShape shape, double maxVoltage, Color pen)
+        public void DrawTicks(double yCenter, double height, double width, double vScale, PulseShape shape, double maxVoltage, Color color)
         {
             const double tickLength = 5.0;
             double oldX = duh.X;
@@ -265,12 +265,12 @@ namespace MyoPULSE32.Graph
                 if (shape != PulseShape.NegativeMonopolar)
                 {
                     duh.MoveTo(fXStart, yCenter - v * vScale);
-                    duh.LineTo(fXStart + tickLength, yCenter - v * vScale, pen);
+                    duh.LineTo(fXStart + tickLength, yCenter - v * vScale, color);
                 }
                 if (shape != PulseShape.PositiveMonopolar)
                 {
                     duh.MoveTo(fXStart, yCenter + v * vScale);
-                    duh.LineTo(fXStart + tickLength, yCenter + v * vScale, pen);
+                    duh.LineTo(fXStart + tickLength, yCenter + v * vScale, color);
                 }
             }
             duh.MoveTo(oldX, oldY);
@@ -281,9 +281,9 @@ namespace MyoPULSE32.Graph
             duh.DrawText(text, x, y, foreground, font, fontSize);
         }
 
-        public void FillSolidRect(double x, double y, double w, double h, Color brush)
+        public void FillSolidRect(double x, double y, double w, double h, Color color)
         {
-            duh.FillSolidRect(x, y, w, h, brush);
+            duh.FillSolidRect(x, y, w, h, color);
         }
 
         public void MoveTo(double x, double y)
@@ -291,9 +291,9 @@ namespace MyoPULSE32.Graph
             duh.MoveTo(x, y);
         }
 
-        public void LineTo(double x, double y, Color pen, int thickness = 1)
+        public void LineTo(double x, double y, Color color, int thickness = 1)
         {
-            duh.LineTo(x, y, pen, thickness);
+            duh.LineTo(x, y, color, thickness);
         }
 
         public void DottedLineTo(double x, double y, Color color, int dotSpace, int dotLength)

@@ -76,14 +76,14 @@ namespace OBRAZO.Graphics {
                 // Lines start one step in from the left edge and stop short of the right edge.
                 // With Area x 0, w 100 and gridSize 25, lines fall at 25, 50 and 75 but not at
                 // 100.
-                for (double x = Area.x + Area.w, ticks = Area.x + gridSize; ticks < x; ticks += gridSize) {
-                    MoveTo(ticks, Area.y);
-                    LineTo(ticks, Area.y + Area.h, pen.Brush, 2, zindex);
+                for (double right = Area.x + Area.w, gridX = Area.x + gridSize; gridX < right; gridX += gridSize) {
+                    MoveTo(gridX, Area.y);
+                    LineTo(gridX, Area.y + Area.h, pen.Brush, 2, zindex);
                 }
 
-                for (double y = Area.y + Area.h, ticks = Area.y + gridSize; ticks < y; ticks += gridSize) {
-                    MoveTo(Area.x, ticks);
-                    LineTo(Area.x + Area.w, ticks, pen.Brush, 2, zindex);
+                for (double bottom = Area.y + Area.h, gridY = Area.y + gridSize; gridY < bottom; gridY += gridSize) {
+                    MoveTo(Area.x, gridY);
+                    LineTo(Area.x + Area.w, gridY, pen.Brush, 2, zindex);
                 }
             }
         }
