@@ -118,8 +118,8 @@ namespace OBRAZO
                         Span<byte> dspan = new Span<byte>(result.Data.ToPointer(), (int)result.Size);
                         // The copy must be made before the finally block frees the command, which
                         // releases the buffer that result.Data points to.
-                        var cObj = dspan.ToArray();
-                        rc = Parse(cObj);
+                        var responseBytes = dspan.ToArray();
+                        rc = Parse(responseBytes);
                     }
                 }
                 finally

@@ -103,19 +103,19 @@ namespace OBRAZO
         /// A null event leaves everything at its default, so DataType is 0 and all four properties
         /// are null. DeviceInfo is kept whenever it is present, whatever the event type.
         /// </summary>
-        void ParseResult(PeriodicUpdateEvent rc)
+        void ParseResult(PeriodicUpdateEvent updateEvent)
         {
-            if (rc != null)
+            if (updateEvent != null)
             {
-                if(rc.DeviceInfo != null)
+                if(updateEvent.DeviceInfo != null)
                 {
-                    _deviceInfo = rc.DeviceInfo;
+                    _deviceInfo = updateEvent.DeviceInfo;
                 }
                 // Callers tell which property is filled by comparing this byte with the
                 // PeriodicUpdateEventTypes values; the cases that only break set nothing beyond
                 // DeviceInfo.
-                this.DataType = (byte)rc.UpdateEventType;
-                switch(rc.UpdateEventType)
+                this.DataType = (byte)updateEvent.UpdateEventType;
+                switch(updateEvent.UpdateEventType)
                 {
                     case PeriodicUpdateEventTypes.None:
                         break;
@@ -132,13 +132,13 @@ namespace OBRAZO
                     case PeriodicUpdateEventTypes.DeviceConnected:
                     case PeriodicUpdateEventTypes.DeviceDisconnected:
                     case PeriodicUpdateEventTypes.Data_Stimulator_Initialized:
-                        _completeProtocol = rc.CompleteProtcol;
+                        _completeProtocol = updateEvent.CompleteProtcol;
                         break;
                     case PeriodicUpdateEventTypes.Data_Stimulator_Channel_Info:
-                        _stimulatorInfo = rc.StimulatorInfo;
+                        _stimulatorInfo = updateEvent.StimulatorInfo;
                         break;
                     case PeriodicUpdateEventTypes.Data_Stimulator_Session_Data:
-                        _stimulatorSession = rc.Session;
+                        _stimulatorSession = updateEvent.Session;
                         break;
                     default:
                         break;

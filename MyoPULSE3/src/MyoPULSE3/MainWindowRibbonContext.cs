@@ -63,12 +63,12 @@ namespace MyoPULSE3 {
 
         public MainWindowRibbonContext() {
             using(var config = new MyoPULSE3.SharedConfigLock()) {
-                config.Instance.PropertyChanged += MainWindowRibbonContext_PropertyChanged;
+                config.Instance.PropertyChanged += SharedConfig_PropertyChanged;
             }
             ProtocolsPulseTypeModel = new RibbonProtocolsPulseTypeModel();
         }
 
-        private void MainWindowRibbonContext_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+        private void SharedConfig_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e) {
             // Other shared-config property names are ignored, since only this one has a matching
             // property here.
             if(e.PropertyName == "AnyConnected") {

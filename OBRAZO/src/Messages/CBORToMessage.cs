@@ -275,12 +275,12 @@ namespace OBRAZO.Messages
             foreach (CborValue v in obj["values"] as CborArray)
             {
                 CborObject c = v as CborObject;
-                ChannelValues v2 = new ChannelValues();
-                v2.TrainRunningTime = c["trainrunningtime"].Value<UInt64>();                
-                v2.TimerValue = c["timervalue"].Value<UInt64>();                
-                v2.Description = c["description"].Value<string>();
-                v2.FileName = c["filename"].Value<string>();
-                session.Values.Add(v2);
+                ChannelValues channelValues = new ChannelValues();
+                channelValues.TrainRunningTime = c["trainrunningtime"].Value<UInt64>();                
+                channelValues.TimerValue = c["timervalue"].Value<UInt64>();                
+                channelValues.Description = c["description"].Value<string>();
+                channelValues.FileName = c["filename"].Value<string>();
+                session.Values.Add(channelValues);
             }
 
             session.PulseGroups = new List<PulseGroupDataList>();

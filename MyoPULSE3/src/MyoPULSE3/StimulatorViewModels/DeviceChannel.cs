@@ -155,10 +155,10 @@ namespace MyoPULSE3.StimulatorViewModels
 
         public DeviceChannel()
         {
-            _commandBtnStart = new DelegateCommand(new Action<object>(this.OnBtnStartClicked), new Predicate<object>(this.OnBtnStartCanClick));
-            _commandBtnPause = new DelegateCommand(new Action<object>(this.OnBtnPauseClicked), new Predicate<object>(this.OnBtnPauseCanClick));
-            _commandBtnStop = new DelegateCommand(new Action<object>(this.OnBtnStopClicked), new Predicate<object>(this.OnBtnStopCanClick));
-            _commandBtnSettings = new DelegateCommand(new Action<object>(this.OnBtnSettingsClicked), new Predicate<object>(this.OnBtnSettingsCanClick));
+            _commandBtnStart = new DelegateCommand(OnBtnStartClicked, OnBtnStartCanClick);
+            _commandBtnPause = new DelegateCommand(OnBtnPauseClicked, OnBtnPauseCanClick);
+            _commandBtnStop = new DelegateCommand(OnBtnStopClicked, OnBtnStopCanClick);
+            _commandBtnSettings = new DelegateCommand(OnBtnSettingsClicked, OnBtnSettingsCanClick);
             // Subscribing to its own change event is what keeps the command states in step with
             // Started, Pause and the output switch without any explicit calls elsewhere.
             base.PropertyChanged += DeviceChannel_PropertyChanged;
@@ -194,7 +194,7 @@ namespace MyoPULSE3.StimulatorViewModels
             // subscriber always receives a non-empty name.
             string filename = Filename;
             if (filename.Length == 0)
-                filename = "OBRAZO test protocol";
+                filename = SharedConfig.DefaultFileName;
             ClickedEvent?.Invoke(this, "settings", Channel, filename);
         }
 

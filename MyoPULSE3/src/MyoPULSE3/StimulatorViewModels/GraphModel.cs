@@ -141,20 +141,20 @@ namespace MyoPULSE3.StimulatorViewModels
             {
                 currentTimer = StimulatorSession.TimerGroupData.TimerGroupValues[channel];
                 currentGroup = StimulatorSession.TimerGroupData.CurrentGroupValues[channel];
-                UInt64 runningTim = StimulatorSession.TimerValues[channel];
+                UInt64 runningTime = StimulatorSession.TimerValues[channel];
                 int groups = StimulatorSession.PulseGroups[channel].GroupData.Count;
 
                 for (int ix = 0; ix < groups; ix++)
                 {
                     PulseGroupData d = StimulatorSession.PulseGroups[channel].GroupData[ix];
-                    if (d.StartTime <= runningTim && (d.StartTime + d.GroupTime) > runningTim)
+                    if (d.StartTime <= runningTime && (d.StartTime + d.GroupTime) > runningTime)
                     {
                         currentTimer = d.StartTime;
                         currentGroup = (UInt64)ix;
                         isRunning = true;
                         break;
                     }
-                    else if (d.StartTime > runningTim)
+                    else if (d.StartTime > runningTime)
                     {
                         currentTimer = d.StartTime;
                         currentGroup = (UInt64)ix;

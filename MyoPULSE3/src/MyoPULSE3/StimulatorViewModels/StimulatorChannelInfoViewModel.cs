@@ -18,9 +18,9 @@ namespace MyoPULSE3.StimulatorViewModels
         public StimulatorChannelInfoViewModel()
         {
         }
-        public void Update(OBRAZO.DataModels.PeriodicUpdateStimulatorInfo ptr)
+        public void Update(OBRAZO.DataModels.PeriodicUpdateStimulatorInfo info)
         {
-            List<OBRAZO.DataModels.StimulatorInfo> v = ptr.Channels.Take(SharedConfig.Instance().NumberOfChannels).ToList();
+            List<OBRAZO.DataModels.StimulatorInfo> v = info.Channels.Take(SharedConfig.Instance().NumberOfChannels).ToList();
 
             // When the count differs, the list is rebuilt with new items and no file names. The
             // next poll with a matching count then takes the else branch and fills in the names.
