@@ -80,7 +80,7 @@ namespace MyoPULSE32 {
         int[] _stimulatorChecksum;
 
         public ProtocolChecksum() {
-            _stimulatorChecksum = new int[8];
+            _stimulatorChecksum = new int[Constants.STIMULATOR_CHANNELS];
             ReadChecksumFile();
         }
 

@@ -43,10 +43,9 @@ namespace ProtocolDiagram
                 // >= 3600000
                 ulong tsec = time / 1000;
                 ulong hrs = tsec / 3600;
-                ulong t3 = tsec % 3600;
-                ulong min = t3 / 60;
-                ulong t2 = t3 % 3600;
-                ulong sec = t2 % 60;
+                ulong secondsInHour = tsec % 3600;
+                ulong min = secondsInHour / 60;
+                ulong sec = secondsInHour % 60;
                 ulong ms = time % 1000;
                 t = string.Format("{0}:{1:D2}:{2:D2}.{3:D3}{4}", hrs, min, sec, ms, unit ? " hours" : "");
             }

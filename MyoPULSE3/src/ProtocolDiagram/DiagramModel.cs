@@ -81,7 +81,7 @@ namespace ProtocolDiagram
 
         private void UpdateInternalValues()
         {
-            this.runningtime = CalculateTotalRunningTime();
+            this.runningtime = CalculateGroupRunningTimes();
             this.totalrunningtime = 0;
             foreach (ulong x in runningtime)
                 this.totalrunningtime += x;
@@ -211,12 +211,12 @@ namespace ProtocolDiagram
             }
         }
 
-        private List<ulong> CalculateTotalRunningTime()
+        private List<ulong> CalculateGroupRunningTimes()
         {
             List<OBRAZO.DataModels.PulseGroup2> groups = this.ChannelData.PulseGroup2;
-            List<ulong> list = new List<ulong>(groups.Count);
+            List<ulong> groupTimes = new List<ulong>(groups.Count);
             for (int i = 0; i < groups.Count; i++)
-                list.Add(0);
+                groupTimes.Add(0);
 
 
             int icount = groups.Count;
@@ -224,22 +224,22 @@ namespace ProtocolDiagram
             {
                 PulseGroup2 group = groups[i];
 
-                list[i] = 0;
-                float temp = (group.SimpleHighPulseTime + group.SimpleLowPulseTime) * group.NumberOfPulsesInTrain;
+                groupTimes[i] = 0;
+                float groupTime = (group.SimpleHighPulseTime + group.SimpleLowPulseTime) * group.NumberOfPulsesInTrain;
                 if (group.NumberOfPulsesInTrain > 1)
-                    temp -= group.SimpleLowPulseTime;
-                temp *= group.NumberOfTrains;
-                temp += (group.PulseTrainPause * group.NumberOfTrains);
-                temp -= group.PulseTrainPause;
-                temp += group.PauseBetweenTrainGroups;
-                temp *= group.RepeatGroupOfTrains;
-                temp -= group.PauseBetweenTrainGroups;
-                list[i] += (ulong)temp;
+                    groupTime -= group.SimpleLowPulseTime;
+                groupTime *= group.NumberOfTrains;
+                groupTime += (group.PulseTrainPause * group.NumberOfTrains);
+                groupTime -= group.PulseTrainPause;
+                groupTime += group.PauseBetweenTrainGroups;
+                groupTime *= group.RepeatGroupOfTrains;
+                groupTime -= group.PauseBetweenTrainGroups;
+                groupTimes[i] += (ulong)groupTime;
 
                 if (i < icount - 1)
-                    list[i] += (ulong)group.PauseBeforeStartOfNextGroup;
+                    groupTimes[i] += (ulong)group.PauseBeforeStartOfNextGroup;
             }
-            return list;
+            return groupTimes;
         }
 
         public List<ChannelDataGroupModel> ChannelDataGroups
@@ -363,7 +363,7 @@ namespace ProtocolDiagram
                     Channel = (byte)channel,
                     Enabled = true,
                     PulseGroup2 = new List<PulseGroup2>(),
-                    PulseGroupCount = (byte)1,
+                    PulseGroupCount = 1,
                     Info = new StimulatorInfo
                     {
                         PulseType = type,
@@ -374,7 +374,6 @@ namespace ProtocolDiagram
 
                 completeprotocol.Protocols.Add(channeldata);
 
-                channeldata.PulseGroupCount = 1;
                 PulseGroup2 group0 = new PulseGroup2
                 {
                     DigitalOutputSelect = 0,

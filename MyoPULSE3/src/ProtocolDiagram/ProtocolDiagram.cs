@@ -123,8 +123,8 @@ namespace ProtocolDiagram
             bool canDelete = this.channeldatagroups.Count > 1;
             foreach (var g in this.channeldatagroups)
             {
-                if (positions.ContainsKey(g.Group)) this.AddNode(g.Group, positions[g.Group], (object)g == (object)last, canDelete);
-                else this.AddNode(g.Group, null, (object)g == (object)last, canDelete);
+                if (positions.ContainsKey(g.Group)) this.AddNode(g.Group, positions[g.Group], g == last, canDelete);
+                else this.AddNode(g.Group, null, g == last, canDelete);
             }
         }
 

@@ -307,15 +307,15 @@ namespace ProtocolDiagram
                         _changing = true;
                         if ((short)((value + this._group.SimpleLowPulseTime) / (this._group.SimpleHighPulseTime + this._group.SimpleLowPulseTime)) >= 1)
                         {
-                            double pulsecount = value + this._group.SimpleLowPulseTime;
-                            double grouptime = this._group.SimpleHighPulseTime + this._group.SimpleLowPulseTime;
-                            double grcount = Math.Round(pulsecount / grouptime);
+                            double periodsTime = value + this._group.SimpleLowPulseTime;
+                            double pulsePeriod = this._group.SimpleHighPulseTime + this._group.SimpleLowPulseTime;
+                            double pulseCount = Math.Round(periodsTime / pulsePeriod);
 
-                            while (grcount > 0 && Math.Floor((this._group.SimpleHighPulseTime + this._group.SimpleLowPulseTime) * grcount - this._group.SimpleLowPulseTime) > Math.Floor(value))
+                            while (pulseCount > 0 && Math.Floor((this._group.SimpleHighPulseTime + this._group.SimpleLowPulseTime) * pulseCount - this._group.SimpleLowPulseTime) > Math.Floor(value))
                             {
-                                grcount--;
+                                pulseCount--;
                             }
-                            this._group.NumberOfPulsesInTrain = (short)grcount;
+                            this._group.NumberOfPulsesInTrain = (short)pulseCount;
                         }
                         this.totalTrainTime = CalcTotalTrainTime();
                         this.OnPropertyChanged("TotalTrainTime");
@@ -504,14 +504,14 @@ namespace ProtocolDiagram
         {
             get
             {
-                return this._group?.DigitalInputSelect == 0;
+                return this._group?.DigitalInputSelect == DigitalIn.InputOff;
             }
             set
             {
                 _changing = true;
                 if (this._group != null && value)
                 {
-                    this._group.DigitalInputSelect = 0;
+                    this._group.DigitalInputSelect = DigitalIn.InputOff;
                 }
                 this.OnPropertyChanged("StartGroupManually");
                 this.OnPropertyChanged("StartGroupWhenDigitalInputIsHigh");

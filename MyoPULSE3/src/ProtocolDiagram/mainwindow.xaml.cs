@@ -314,7 +314,7 @@ namespace ProtocolDiagram   {
                 pdu.DrawingCanvas = drawingcanvas;
                 pdu.Area = new Rect(0, 0, drawingcanvas.ActualWidth, drawingcanvas.ActualHeight);
 
-                ProtocolOverviewTimeInfo ProtocolOverviewTimeInfo = new ProtocolOverviewTimeInfo() { Pdu = pdu };
+                ProtocolOverviewTimeInfo timeInfo = new ProtocolOverviewTimeInfo() { Pdu = pdu };
 
                 drawingcanvas.Children.Clear();
 
@@ -335,38 +335,27 @@ namespace ProtocolDiagram   {
 
 
                     ChannelData2 cdata = cdm.ChannelData;
-                    float minvoltage = 1000;
-                    float maxvoltage = 0;
-                    foreach (PulseGroup2 pg in cdata.PulseGroup2)
-                    {
-                        minvoltage = Math.Min(minvoltage, pg.SimplePulseVoltage);
-                        maxvoltage = Math.Max(maxvoltage, pg.SimplePulseVoltage);
-                    }
-
-                    double yvoltagestep = rowheight / 2 / maxvoltage;
-
                     double starttime = 0;
                     double startrow = rowheight;
 
-                    List<ulong> RunningTimes = cdm.RunningTime;
-                    List<double> Durations = new List<double>();
+                    List<ulong> runningTimes = cdm.RunningTime;
+                    List<double> durations = new List<double>();
 
-                    foreach (ulong rt in RunningTimes)
+                    foreach (ulong rt in runningTimes)
                     {
-                        Durations.Add(rt * scale);
+                        durations.Add(rt * scale);
                     }
 
                     double height = area.h / 4;
 
                     double lasttime = starttime;
 
-                    for (int i = 0; i < Durations.Count; i++)
+                    for (int i = 0; i < durations.Count; i++)
                     {
                         starttime = lasttime;
 
                         PulseGroup2 pg = cdata.PulseGroup2[i];
-                        double highstep = pg.SimpleHighPulseTime;
-                        double ydur = Durations[i];
+                        double ydur = durations[i];
                         double dur = lasttime + ydur;
 
 
@@ -379,23 +368,23 @@ namespace ProtocolDiagram   {
 
                         if (i > 0)
                         {
-                            ProtocolOverviewTimeInfo.Add((ulong)(lasttime / scale), lasttime, (startrow + height));
+                            timeInfo.Add((ulong)(lasttime / scale), lasttime, (startrow + height));
                         }
 
                         if (pg.PauseBeforeStartOfNextGroup > 0)
                         {
-                            if (i < Durations.Count - 1)
+                            if (i < durations.Count - 1)
                             {
                                 dur -= pg.PauseBeforeStartOfNextGroup * scale;
 
                                 if (dur < 0)
                                     dur = 0;
 
-                                ProtocolOverviewTimeInfo.Add((ulong)(dur / scale), dur, (startrow + height));
+                                timeInfo.Add((ulong)(dur / scale), dur, (startrow + height));
                             }
                         }
 
-                        ProtocolOverviewTimeInfo.AddGroupInfo(pg, lasttime, dur, (startrow + height / 2));
+                        timeInfo.AddGroupInfo(pg, lasttime, dur, (startrow + height / 2));
 
                         DrawPulseGroup(pdu, scale, pg, lasttime, startrow, Math.Abs(dur - lasttime), height);
 
@@ -413,11 +402,11 @@ namespace ProtocolDiagram   {
                         }
                     }
 
-                    ProtocolOverviewTimeInfo.Add((ulong)(lasttime / scale), lasttime, (startrow + height));
+                    timeInfo.Add((ulong)(lasttime / scale), lasttime, (startrow + height));
                 }
 
-                ProtocolOverviewTimeInfo.Draw();
-                ProtocolOverviewTimeInfo.DrawGroupInfo();
+                timeInfo.Draw();
+                timeInfo.DrawGroupInfo();
             }
         }
 
@@ -606,17 +595,17 @@ namespace ProtocolDiagram   {
             e.Handled = true;
         }
 
-        ulong _staysopen = 0;
+        ulong _mouseEnterCount = 0;
 
         private void OnTabMouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            ulong start = _staysopen;
+            ulong start = _mouseEnterCount;
 
             Task.Delay(TimeSpan.FromMilliseconds(250)).ContinueWith(t =>
             {
                 Dispatcher.Invoke(() =>
                 {
-                    if (start == _staysopen)
+                    if (start == _mouseEnterCount)
                         diagramSettingsPopup.StaysOpen = false;
                 });
             });
@@ -624,7 +613,7 @@ namespace ProtocolDiagram   {
 
         private void OnTabMouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            _staysopen++;
+            _mouseEnterCount++;
             diagramSettingsPopup.StaysOpen = true;
         }
     }

@@ -39,7 +39,7 @@ namespace MyoPULSE32.ProtocolExport
             set;
         }
 
-        public int Channels { get; set; } = 8;
+        public int Channels { get; set; } = OBRAZO.Constants.STIMULATOR_CHANNELS;
 
         public string FileName
         {
@@ -63,12 +63,12 @@ namespace MyoPULSE32.ProtocolExport
 
         private void PerformExport()
         {
-            RadFixedDocument _document = new RadFixedDocument();
+            RadFixedDocument document = new RadFixedDocument();
 
-            _document.DocumentInfo.Author = "";
-            _document.DocumentInfo.Title = "";
-            _document.DocumentInfo.Description = "";
-            using (RadFixedDocumentEditor editor = new RadFixedDocumentEditor(_document))
+            document.DocumentInfo.Author = "";
+            document.DocumentInfo.Title = "";
+            document.DocumentInfo.Description = "";
+            using (RadFixedDocumentEditor editor = new RadFixedDocumentEditor(document))
             {
                 editor.ParagraphProperties.SpacingBefore = 10;
                 editor.ParagraphProperties.HorizontalAlignment = Telerik.Windows.Documents.Fixed.Model.Editing.Flow.HorizontalAlignment.Center;
@@ -368,12 +368,12 @@ namespace MyoPULSE32.ProtocolExport
             if (ExportFormat == ExportTypes.PDF)
             {
                 PdfFormatProvider provider = new PdfFormatProvider();
-                File.WriteAllBytes(FileName, provider.Export(_document));
+                File.WriteAllBytes(FileName, provider.Export(document));
             }
             else if (ExportFormat == ExportTypes.Text)
             {
                 TextFormatProvider provider = new TextFormatProvider();
-                string exportedOutput = provider.Export(_document);
+                string exportedOutput = provider.Export(document);
                 File.WriteAllText(FileName, exportedOutput);
 
             }
