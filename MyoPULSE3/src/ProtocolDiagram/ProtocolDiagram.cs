@@ -112,10 +112,10 @@ namespace ProtocolDiagram
             InternalItems.ForEach((ProtocolNode g) => { positions[g.Group] = g.Position; });
             if (swap != null && swap.Count == 2)
             {
-                var t = positions[swap[0]];
-                var t2 = positions[swap[1]];
-                positions[swap[0]] = t2;
-                positions[swap[1]] = t;
+                var first = positions[swap[0]];
+                var second = positions[swap[1]];
+                positions[swap[0]] = second;
+                positions[swap[1]] = first;
             }
 
             this.Clear();

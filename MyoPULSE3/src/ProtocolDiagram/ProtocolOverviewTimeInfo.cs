@@ -178,15 +178,15 @@ namespace ProtocolDiagram
         {
             foreach (var ginfo in groupinfo)
             {
-                double pwm = ginfo.group.SimplePulseVoltage;
-                double pf = Math.Round(1000.0/(ginfo.group.SimpleLowPulseTime + ginfo.group.SimpleHighPulseTime));
+                double voltage = ginfo.group.SimplePulseVoltage;
+                double frequency = Math.Round(1000.0/(ginfo.group.SimpleLowPulseTime + ginfo.group.SimpleHighPulseTime));
 
-                string ss_pwm = string.Format("{0}",pwm);
-                string ss_pf  = string.Format("{0}",pf);
-                string ss = string.Format("{0}",Math.Max(ss_pwm.Length, ss_pf.Length));
+                string ss_voltage = string.Format("{0}",voltage);
+                string ss_frequency  = string.Format("{0}",frequency);
+                string ss = string.Format("{0}",Math.Max(ss_voltage.Length, ss_frequency.Length));
 
-                string s = string.Format("{0,"+ss+"} v\n{1,"+ss+"} Hz", pwm, pf);
-                string s2 = string.Format("{0}v {1}Hz", pwm, pf);
+                string s = string.Format("{0,"+ss+"} v\n{1,"+ss+"} Hz", voltage, frequency);
+                string s2 = string.Format("{0}v {1}Hz", voltage, frequency);
 
                 ginfo.ft = new FormattedText(s,
                                           CultureInfo.GetCultureInfo("en-us"),
